@@ -1,0 +1,7 @@
+namespace JalleTro.Library.DTO
+{
+    public class ErrorDTO
+    {
+        public string Error { get; set; }
+    }
+}

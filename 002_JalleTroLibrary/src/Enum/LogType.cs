@@ -1,0 +1,8 @@
+namespace JalleTro.Library.Enum
+{
+    public enum LogType
+    {
+        Alert = 0,
+        Error = 1
+    }
+}

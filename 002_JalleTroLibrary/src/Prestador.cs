@@ -1,0 +1,9 @@
+namespace JalleTro.Library
+{
+    public class Prestador
+    {
+        public int PrestadorId { get; set; }
+        public string Id { get; set; }
+        public string RazaoSocial { get; set; }
+    }
+}

@@ -4,7 +4,7 @@ namespace JalleTro.Library.Extensions
 {
 	public static class DateTimeExtensions
 	{
-		public static DateTime FromMilliseconds(double milliseconds)
+		public static DateTime FromMilliseconds(this double milliseconds)
 		{
 			var dateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 

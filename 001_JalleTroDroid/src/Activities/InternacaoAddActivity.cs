@@ -9,6 +9,7 @@ using Android.Widget;
 using JalleTro.Droid.ViewModels;
 using JalleTro.Droid.Widget;
 using JalleTro.Library.Entities;
+using JalleTro.Library.Enum;
 using JalleTro.Library.Repositories;
 using System;
 using System.Linq;
@@ -130,6 +131,17 @@ namespace JalleTro.Droid.Activities
             return base.OnCreateOptionsMenu(menu);
         }
 
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId == Resource.Id.action_save)
+            {
+                SaveInternacao();
+                return true;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
+
         /// <summary>
         /// Back goes through the confirmation dialog, and the real back behaviour only runs when
         /// the user confirms.
@@ -217,7 +229,7 @@ namespace JalleTro.Droid.Activities
                         Prestador = prestador,
                         Beneficiario = beneficiario,
                         UsuarioId = App.Instance.UsuarioId,
-                        Status = InternacaoStatus.Analise
+                        Status = (int)InternacaoStatus.EmAberto
                     };
 
                     if (!string.IsNullOrWhiteSpace(_textSenha.Text))
@@ -279,7 +291,7 @@ namespace JalleTro.Droid.Activities
             // are not focusable and can only be filled through search. When the parameter is
             // missing, "false" is used, so manual entry is allowed. Any value other than true or
             // false makes bool.Parse throw.
-            var manualBeneficiarios = !bool.Parse(_unitOfWork.ParameterRepo.GetById(p => p.Key == "SYNCBENEFICIARIOSENABLE")?.Value ?? "false");
+            var manualBeneficiarios = !bool.Parse(_unitOfWork.ParameterRepo.GetById(p => p.Key == "app.beneficiario.sync.enable")?.Value ?? "false");
             _textCarteiraBeneficiario.Focusable = manualBeneficiarios == true ? true : false;
             _textNomeBeneficiario.Focusable = manualBeneficiarios == true ? true : false;
         }

@@ -98,6 +98,17 @@ namespace JalleTro.Droid.Activities
             return base.OnCreateOptionsMenu(menu);
         }
 
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId == Resource.Id.action_save)
+            {
+                SaveDoc();
+                return true;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
+
         public override void OnBackPressed()
         {
             // Back asks for confirmation first; only the positive button calls the base behaviour

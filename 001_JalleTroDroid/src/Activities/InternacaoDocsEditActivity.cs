@@ -111,7 +111,7 @@ namespace JalleTro.Droid.Activities
 
             // The finish action is offered only while the local status is Aberto; a document
             // already finished locally opens without it.
-            if (_documento.InternalStatus == (int)DocumentoStatus.Aberto)
+            if (_documento.InternalStatus == (int)DocumentoStatus.EmAndamento)
                 MenuInflater.Inflate(Resource.Menu.menu_ok, menu);
 
             return base.OnCreateOptionsMenu(menu);
@@ -130,7 +130,7 @@ namespace JalleTro.Droid.Activities
                     .SetMessage("O formulário foi finalizado?")
                     .SetCancelable(true)
                     .SetNeutralButton(Resource.String.button_no, (a, e) => { })
-                    .SetNegativeButton("Não, outro auditor irá complementar", (sender, ev) => Finalizar(DocumentoStatus.Aberto))
+                    .SetNegativeButton("Não, outro auditor irá complementar", (sender, ev) => Finalizar(DocumentoStatus.EmAndamento))
                     .SetPositiveButton(Resource.String.button_yes_finalizar, (sender, ev) => Finalizar(DocumentoStatus.Finalizado))
                     .Create()
                     .Show();
@@ -220,8 +220,8 @@ namespace JalleTro.Droid.Activities
 
                 // Only a Pendente stay moves forward; a missing stay or any other status is left
                 // unchanged.
-                if(internacao?.Status == (int)InternacaoStatus.Pendente)
-                    internacao.Status = (int)InternacaoStatus.ConcluidaAuditoria;
+                if(internacao?.Status == (int)InternacaoStatus.EmAberto)
+                    internacao.Status = (int)InternacaoStatus.EmAndamento;
 
                 unitOfWork.SaveChanges();
 

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
 using JalleTro.Droid.Adapters;
-using JalleTro.Droid.Resources;
 using JalleTro.Droid.ViewHolders;
 using JalleTro.Library.Entities;
 using JalleTro.Library.Repositories;

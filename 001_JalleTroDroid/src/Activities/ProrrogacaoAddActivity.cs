@@ -115,6 +115,17 @@ namespace JalleTro.Droid.Activities
                 return base.OnCreateOptionsMenu(menu);
         }
 
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId == Resource.Id.action_save)
+            {
+                SaveProrrogacao();
+                return true;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
+
         public override void OnBackPressed()
         {
             // base.OnBackPressed runs only after the user confirms in the dialog.

@@ -71,6 +71,17 @@ namespace JalleTro.Droid.Activities
             return base.OnCreateOptionsMenu(menu);
         }
 
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId == Resource.Id.action_save)
+            {
+                SaveProcedimento();
+                return true;
+            }
+
+            return base.OnOptionsItemSelected(item);
+        }
+
         public override void OnBackPressed()
         {
             // base.OnBackPressed runs only if the user confirms in the dialog; choosing No keeps

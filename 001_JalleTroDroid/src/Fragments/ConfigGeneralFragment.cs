@@ -126,6 +126,7 @@ namespace JalleTro.Droid.Fragments
                 if (_readWritePermission == Permission.Denied)
                 {
                     RequestPermissions(ReadWriteExternalStoragePermission, PermissionRequestCode);
+                    btnDumpBase.Enabled = true;
                     return;
                 }
                 var exportDir = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, Android.OS.Environment.DirectoryDownloads);
@@ -152,6 +153,7 @@ namespace JalleTro.Droid.Fragments
                 // SetFlags replaces the flags, so only NewTask remains set.
                 chooser.SetFlags(ActivityFlags.NewTask);
                 Context.StartActivity(chooser);
+                btnDumpBase.Enabled = true;
             };
             GetPermission();
 

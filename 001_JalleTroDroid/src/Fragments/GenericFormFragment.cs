@@ -426,9 +426,9 @@ namespace JalleTro.Droid.Fragments
                     try
                     {
                         // Commas are turned into dots so decimal values parse as numbers. Any
-                        // evaluation error, or a NaN result, leaves the total untouched.
+                        // evaluation error, or a NaN or infinite result, leaves the total untouched.
                         actualValue = new Expression(stringBuilder.ToString().Replace(",", ".")).Evaluate();
-                        if (double.IsNaN(Convert.ToDouble(actualValue)))
+                        if (!double.IsFinite(Convert.ToDouble(actualValue)))
                         {
                             return;
                         }

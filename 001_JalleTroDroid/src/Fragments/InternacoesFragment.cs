@@ -384,7 +384,8 @@ namespace JalleTro.Droid.Fragments
                     await repo.SyncInternacao(operadora.NumeroAns, textNumeroGuia.Text);
                     Activity.RunOnUiThread(() =>
                     {
-                        // After the sync only the first tab is reloaded.
+                        // After the sync the dialog closes and only the first tab is reloaded.
+                        dialog.Dismiss();
                         _fragments.FirstOrDefault()?.LoadItens();
                     });
                 });

@@ -40,10 +40,9 @@ namespace JalleTro.Droid.ViewHolders
             TextCodigo.Text = item.CodigoProcedimento.ToString();
             TextAutorizado.Text = item.QuantidadeAutorizada.ToString();
 
-            // Any procedure with at least one guideline gets the chevron; Diretrizes must not be
-            // null, or Any throws.
-            if (item.Diretrizes.Any())
-                ImageChevron.Visibility = ViewStates.Visible;
+            // Only a procedure with at least one guideline shows the chevron; Diretrizes must not
+            // be null, or Any throws.
+            ImageChevron.Visibility = item.Diretrizes.Any() ? ViewStates.Visible : ViewStates.Gone;
         }
         
         public override void SetChecked(bool check)

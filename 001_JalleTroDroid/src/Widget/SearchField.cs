@@ -24,6 +24,7 @@ namespace JalleTro.Droid.Widget
     {
         private UnitOfWork _unitOfWork = new UnitOfWork();
         private ListPopupWindow _popup;
+        private SelectViewModel[] _data;
 
         public FindBy FindBy { get; set; } = FindBy.Value;
         public string TableId { get; set; }
@@ -43,7 +44,8 @@ namespace JalleTro.Droid.Widget
             {
                 if (!string.IsNullOrWhiteSpace(e.NewText))
                 {
-                    if (_popup == null)
+                    var newPopup = _popup == null;
+                    if (newPopup)
                     {
                         // The popup is created on the first non-blank query and reused until a
                         // pick or a blank query drops it; its height is fixed at 200 pixels.
@@ -54,15 +56,16 @@ namespace JalleTro.Droid.Widget
                         };
                     }
 
-                    var data = GetData(_unitOfWork, e.NewText);
+                    _data = GetData(_unitOfWork, e.NewText);
 
-                    _popup.SetAdapter(new ArrayAdapter<SelectViewModel>(Context, Android.Resource.Layout.SimpleListItem1, data));
-                    _popup.ItemClick += (sender1, e1) =>
+                    _popup.SetAdapter(new ArrayAdapter<SelectViewModel>(Context, Android.Resource.Layout.SimpleListItem1, _data));
+                    // Each popup gets one tap handler, which reads the latest results.
+                    if (newPopup) _popup.ItemClick += (sender1, e1) =>
                     {
-                        // Guards the position against the result array captured for this query.
-                        if (data.Length > e1.Position)
+                        // Guards the position against the latest result array.
+                        if (_data.Length > e1.Position)
                         {
-                            var item = data[e1.Position];
+                            var item = _data[e1.Position];
 
                             try
                             {
@@ -84,7 +87,7 @@ namespace JalleTro.Droid.Widget
                     };
 
                     // An empty result leaves the popup hidden rather than showing an empty list.
-                    if (!_popup.IsShowing && data.Any())
+                    if (!_popup.IsShowing && _data.Any())
                         _popup.Show();
                 }
                 else

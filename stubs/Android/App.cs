@@ -38,7 +38,6 @@ namespace Android.App
     {
         private IMenu _menu;
         private bool _menuDirty = true;
-        private bool _stopped;
 
         public Activity()
         {
@@ -82,7 +81,7 @@ namespace Android.App
 
         public ComponentName ComponentName => new ComponentName(PackageName, GetType().FullName);
 
-        public bool IsFinishing { get; private set; }
+        internal bool IsFinishing { get; private set; }
 
         public virtual void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null));
 
@@ -100,41 +99,11 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnStart()
-        {
-        }
-
-        protected virtual void OnRestart()
-        {
-        }
-
-        protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
-        {
-        }
-
-        protected virtual void OnDestroy()
-        {
-        }
-
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
         }
 
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
-        {
-        }
-
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-
-        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
 
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
 
@@ -178,8 +147,6 @@ namespace Android.App
 
         public void StartActivityForResult(Intent intent, int requestCode) => Device.Current.StartActivity(intent, this, null, requestCode);
 
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
-
         public ActionMode StartActionMode(ActionMode.ICallback callback)
         {
             ActionMode?.Finish();
@@ -204,14 +171,9 @@ namespace Android.App
                     _menuDirty = false;
                     var menu = new Menu();
                     if (OnCreateOptionsMenu(menu))
-                    {
                         CreateFragmentMenus(menu);
-                        OnPrepareOptionsMenu(menu);
-                    }
                     else
-                    {
-                        menu.Clear();
-                    }
+                        menu.Items.Clear();
                     _menu = menu;
                 }
                 return _menu;
@@ -233,51 +195,24 @@ namespace Android.App
         {
         }
 
+        /// <summary>
+        /// Creates, resumes, pauses or destroys the activity, its fragments following.
+        /// </summary>
         internal void MoveTo(int target)
         {
             while (State < target)
             {
-                switch (State)
-                {
-                    case 0:
-                        OnCreate(null);
-                        State = 2;
-                        break;
-                    case 2:
-                        if (_stopped)
-                            OnRestart();
-                        OnStart();
-                        State = 3;
-                        break;
-                    default:
-                        OnResume();
-                        State = 4;
-                        InvalidateOptionsMenu();
-                        break;
-                }
+                if (State == 0)
+                    OnCreate(null);
+                State = State == 0 ? 2 : State + 1;
                 Dispatch(State);
+                if (State == 4)
+                    InvalidateOptionsMenu();
             }
             while (State > target)
             {
-                switch (State)
-                {
-                    case 4:
-                        Dispatch(3);
-                        OnPause();
-                        State = 3;
-                        break;
-                    case 3:
-                        Dispatch(2);
-                        OnStop();
-                        _stopped = true;
-                        State = 2;
-                        break;
-                    default:
-                        Dispatch(0);
-                        OnDestroy();
-                        State = 0;
-                        break;
-                }
+                State = State == 2 ? 0 : State - 1;
+                Dispatch(State);
             }
         }
     }
@@ -312,15 +247,9 @@ namespace Android.App
 
         internal Action Dismissed { get; set; }
 
-        public event EventHandler DismissEvent;
+        internal void SetCancelable(bool flag) => Cancelable = flag;
 
-        public event EventHandler CancelEvent;
-
-        public void SetTitle(string title) => Title = title;
-
-        public void SetCancelable(bool flag) => Cancelable = flag;
-
-        public void SetContentView(View view)
+        internal void SetContentView(View view)
         {
             if (_content != null)
                 Root.RemoveView(_content);
@@ -328,13 +257,9 @@ namespace Android.App
             Root.AddView(view);
         }
 
-        public View FindViewById(int id) => Root.FindViewById(id);
+        internal void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => _cancelListener = listener;
 
-        public T FindViewById<T>(int id) where T : View => Root.FindViewById<T>(id);
-
-        public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => _cancelListener = listener;
-
-        public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => _dismissListener = listener;
+        internal void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => _dismissListener = listener;
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -360,7 +285,6 @@ namespace Android.App
             IsShowing = false;
             Device.Current.Hide(this);
             _dismissListener?.OnDismiss(this);
-            DismissEvent?.Invoke(this, EventArgs.Empty);
             Dismissed?.Invoke();
         }
 
@@ -369,7 +293,6 @@ namespace Android.App
             if (!IsShowing)
                 return;
             _cancelListener?.OnCancel(this);
-            CancelEvent?.Invoke(this, EventArgs.Empty);
             Dismiss();
         }
 
@@ -400,7 +323,7 @@ namespace Android.App
             _listener = listener;
             DatePicker = new DatePicker(context) { DateTime = new DateTime(year, monthOfYear + 1, dayOfMonth) };
             SetContentView(DatePicker);
-            AddButton((int)DialogButtonType.Positive, ResourceFiles.String(Resource.String.Ok), () => _listener?.OnDateSet(DatePicker, DatePicker.Year, DatePicker.Month, DatePicker.DayOfMonth));
+            AddButton((int)DialogButtonType.Positive, ResourceFiles.String(Resource.String.Ok), () => _listener?.OnDateSet(DatePicker, DatePicker.DateTime.Year, DatePicker.DateTime.Month - 1, DatePicker.DateTime.Day));
             AddButton((int)DialogButtonType.Negative, ResourceFiles.String(Resource.String.No), Cancel);
         }
 
@@ -429,13 +352,7 @@ namespace Android.App
     {
         public string Label { get; set; }
 
-        public string Icon { get; set; }
-
-        public string Theme { get; set; }
-
         public bool MainLauncher { get; set; }
-
-        public bool NoHistory { get; set; }
 
         public SoftInput WindowSoftInputMode { get; set; }
 
@@ -445,19 +362,12 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-
-        public string Icon { get; set; }
-
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
-
-        public bool Exported { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -469,7 +379,5 @@ namespace Android.App
         }
 
         public string[] Actions { get; }
-
-        public string[] Categories { get; set; }
     }
 }

@@ -59,8 +59,6 @@ namespace Android.Content
 
         public virtual ContentResolver ContentResolver => new ContentResolver();
 
-        public string GetString(int resId) => Resources.GetString(resId);
-
         public virtual Java.Lang.Object GetSystemService(string name)
         {
             switch (name)
@@ -84,10 +82,6 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent) => Device.Current.StartActivity(intent, null, null, -1);
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Device.Current.Register(this, receiver, filter);
-
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Device.Current.Unregister(receiver);
     }
 
     public class ContentResolver : Java.Lang.Object
@@ -110,11 +104,8 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NoHistory = 0x40000000,
-        SingleTop = 0x20000000,
         NewTask = 0x10000000,
-        ClearTop = 0x4000000,
-        ClearTask = 0x8000
+        ClearTop = 0x4000000
     }
 
     public class Intent : Java.Lang.Object, OS.IParcelable
@@ -153,10 +144,6 @@ namespace Android.Content
 
         public Intent PutExtra(string name, int value) => Put(name, value);
 
-        public Intent PutExtra(string name, long value) => Put(name, value);
-
-        public Intent PutExtra(string name, bool value) => Put(name, value);
-
         public Intent PutExtra(string name, string value) => Put(name, value);
 
         public Intent PutExtra(string name, OS.IParcelable value) => Put(name, value);
@@ -167,23 +154,11 @@ namespace Android.Content
             return this;
         }
 
-        public int GetIntExtra(string name, int defaultValue) => Extras.GetInt(name, defaultValue);
-
-        public long GetLongExtra(string name, long defaultValue) => Extras.GetLong(name, defaultValue);
-
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras.GetBoolean(name, defaultValue);
-
-        public string GetStringExtra(string name) => Extras.GetString(name);
+        public int GetIntExtra(string name, int defaultValue) => Extras.Values.TryGetValue(name, out var v) && v is int i ? i : defaultValue;
 
         public Intent SetFlags(ActivityFlags flags)
         {
             Flags = flags;
-            return this;
-        }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
             return this;
         }
 
@@ -200,16 +175,6 @@ namespace Android.Content
             var extras = string.Join(", ", Extras.Values.Select(x => x.Key + "=" + x.Value));
             return $"{Action ?? ActivityType?.Name} {MimeType} {{{extras}}}".Replace("  ", " ");
         }
-    }
-
-    public class IntentFilter : Java.Lang.Object
-    {
-        public IntentFilter(string action)
-        {
-            Action = action;
-        }
-
-        internal string Action { get; }
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -315,36 +280,21 @@ namespace Android.OS
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
 
-        public bool ContainsKey(string key) => Values.ContainsKey(key);
-
         public void PutString(string key, string value) => Values[key] = value;
 
         public string GetString(string key) => Values.TryGetValue(key, out var v) ? v as string : null;
-
-        public void PutInt(string key, int value) => Values[key] = value;
-
-        public int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-
-        public void PutLong(string key, long value) => Values[key] = value;
-
-        public long GetLong(string key, long defaultValue = 0) => Values.TryGetValue(key, out var v) && (v is long || v is int) ? Convert.ToInt64(v) : defaultValue;
-
-        public void PutBoolean(string key, bool value) => Values[key] = value;
-
-        public bool GetBoolean(string key, bool defaultValue = false) => Values.TryGetValue(key, out var v) && v is bool b ? b : defaultValue;
     }
 
     public enum BuildVersionCodes
     {
-        M = 23,
-        P = 28
+        M = 23
     }
 
     public static class Build
     {
         public static class VERSION
         {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)28;
         }
     }
 
@@ -369,11 +319,12 @@ namespace Android.OS
 
 namespace Android.Net
 {
+    /// <summary>
+    /// The device is always connected.
+    /// </summary>
     public class ConnectivityManager : Java.Lang.Object
     {
-        public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
-
-        public NetworkInfo ActiveNetworkInfo => Device.Current.Online ? new NetworkInfo() : null;
+        public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
     }
 
     public class NetworkInfo : Java.Lang.Object
@@ -385,12 +336,10 @@ namespace Android.Net
     {
         private readonly string _value;
 
-        private Uri(string value)
+        internal Uri(string value)
         {
             _value = value;
         }
-
-        public static Uri Parse(string uriString) => new Uri(uriString);
 
         public override string ToString() => _value;
     }

@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading;
 using Android.App;
 using Android.Content;
-using Android.Net;
 using Android.Runtime;
 using Android.Support.Design.Widget;
 using Android.Support.V4.App;
@@ -39,13 +38,11 @@ namespace AndroidStub
 
         private readonly List<Activity> _stack = new List<Activity>();
         private readonly List<(object Window, Activity Owner)> _windows = new List<(object, Activity)>();
-        private readonly List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(Context, BroadcastReceiver, IntentFilter)>();
         private readonly List<string> _messages = new List<string>();
         private readonly int _otherBusyWorkers;
         private int _shownMessages;
         private long _timers;
         private Exception _crash;
-        private bool _online = true;
 
         internal static Device Current { get; private set; }
 
@@ -87,19 +84,6 @@ namespace AndroidStub
                 lock (_messages)
                     return string.Join("\n", _messages);
             }
-        }
-
-        /// <summary>
-        /// Whether the phone has a network; a change is broadcast to the registered receivers.
-        /// </summary>
-        public bool Online
-        {
-            get => _online;
-            set => Act(() =>
-            {
-                _online = value;
-                Broadcast(new Intent(ConnectivityManager.ConnectivityAction));
-            });
         }
 
         internal string AndroidId { get; } = Guid.NewGuid().ToString("N").Substring(0, 16);
@@ -191,17 +175,22 @@ namespace AndroidStub
                 mode.Callback.OnActionItemClicked(mode, modeItem);
                 return;
             }
-            var item = itemId == Android.Resource.Id.Home ? (IMenuItem)new MenuItem(itemId) : activity.OptionsMenu.FindItem(itemId);
+            var item = itemId == Android.Resource.Id.Home ? new MenuItem(itemId) : (MenuItem)activity.OptionsMenu.FindItem(itemId);
             if (item == null || !item.IsVisible)
                 throw new InvalidOperationException($"No menu item '{id}'");
             if (item.ActionView == null)
                 activity.SelectMenuItem(item);
         });
 
+        /// <summary>
+        /// Opens the navigation drawer and chooses the item.
+        /// </summary>
         public void Nav(string id) => Act(() =>
         {
-            var navigation = All(ActivityWindow().Content).OfType<NavigationView>().FirstOrDefault() ?? throw new InvalidOperationException("No navigation drawer on screen");
+            var activity = ActivityWindow();
+            var navigation = All(activity.Content).OfType<NavigationView>().FirstOrDefault() ?? throw new InvalidOperationException("No navigation drawer on screen");
             var item = navigation.Menu.FindItem(IdOf(id)) ?? throw new InvalidOperationException($"No drawer item '{id}'");
+            All(activity.Content).OfType<DrawerLayout>().FirstOrDefault()?.OpenDrawer();
             navigation.Select(item);
         });
 
@@ -246,7 +235,7 @@ namespace AndroidStub
                 activity.ActionMode.Finish();
                 return;
             }
-            var drawer = All(activity.Content).OfType<DrawerLayout>().FirstOrDefault(x => x.IsDrawerOpen(0));
+            var drawer = All(activity.Content).OfType<DrawerLayout>().FirstOrDefault(x => x.IsOpen);
             if (drawer != null)
                 drawer.CloseDrawers();
             else
@@ -297,7 +286,7 @@ namespace AndroidStub
                 if (menu.Items.Any(x => x.IsVisible))
                     sb.AppendLine("menu: " + string.Join(" | ", menu.Items.Where(x => x.IsVisible).Select(x => $"{ResourceFiles.Name(x.ItemId)} \"{x.Title}\"")));
                 if (activity.ActionMode is ActionMode mode)
-                    sb.AppendLine($"action mode \"{mode.Title}\": " + string.Join(" | ", ((Menu)mode.Menu).Items.Select(x => ResourceFiles.Name(x.ItemId))));
+                    sb.AppendLine($"action mode \"{mode.Title}\": " + string.Join(" | ", ((Menu)mode.Menu).Items.Select(x => $"{ResourceFiles.Name(x.ItemId)} \"{x.Title}\"")));
                 foreach (var view in activity.Content.Children)
                     Print(sb, view, 1, null);
                 foreach (var window in WindowsOf(activity))
@@ -334,8 +323,8 @@ namespace AndroidStub
         }
 
         /// <summary>
-        /// Starts an activity from an intent on the UI loop, as Android does, honouring
-        /// ClearTask, ClearTop and NoHistory. An intent for no activity of the app is only noted.
+        /// Starts an activity from an intent on the UI loop, as Android does. An intent for no
+        /// activity of the app (a share) is only noted.
         /// </summary>
         internal void StartActivity(Intent intent, Activity caller, Fragment fragment, int requestCode)
         {
@@ -346,16 +335,6 @@ namespace AndroidStub
             }
             Looper.Main.Post(() =>
             {
-                List<Activity> cleared;
-                lock (_stack)
-                {
-                    var existing = _stack.FindLastIndex(x => x.GetType() == intent.ActivityType);
-                    cleared = (intent.Flags & ActivityFlags.ClearTask) != 0 ? _stack.ToList()
-                        : (intent.Flags & ActivityFlags.ClearTop) != 0 && existing >= 0 ? _stack.Skip(existing).ToList() : new List<Activity>();
-                }
-                foreach (var old in Enumerable.Reverse(cleared))
-                    Remove(old).MoveTo(0);
-
                 var previous = Top;
                 var activity = (Activity)Activator.CreateInstance(intent.ActivityType, true);
                 activity.Intent = intent;
@@ -376,11 +355,7 @@ namespace AndroidStub
                     previous?.MoveTo(4);
                     throw;
                 }
-                if (previous == null)
-                    return;
-                previous.MoveTo(2);
-                if (previous.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true || (previous.Intent?.Flags & ActivityFlags.NoHistory) != 0)
-                    previous.Finish();
+                previous?.MoveTo(2);
             });
         }
 
@@ -428,44 +403,12 @@ namespace AndroidStub
                 _windows.RemoveAll(x => x.Window == window);
         }
 
-        internal Intent Register(Context context, BroadcastReceiver receiver, IntentFilter filter)
-        {
-            lock (_receivers)
-                _receivers.Add((context, receiver, filter));
-            if (filter.Action != ConnectivityManager.ConnectivityAction)
-                return null;
-            var sticky = new Intent(filter.Action);
-            Looper.Main.Post(() => receiver.OnReceive(context, sticky));
-            return sticky;
-        }
-
-        internal void Unregister(BroadcastReceiver receiver)
-        {
-            lock (_receivers)
-            {
-                if (_receivers.RemoveAll(x => x.Receiver == receiver) == 0)
-                    throw new ArgumentException("Receiver not registered: " + receiver);
-            }
-        }
-
-        private void Broadcast(Intent intent)
-        {
-            List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> receivers;
-            lock (_receivers)
-                receivers = _receivers.Where(x => x.Filter.Action == intent.Action).ToList();
-            foreach (var r in receivers)
-                r.Receiver.OnReceive(r.Context, intent);
-        }
-
-        private Activity Remove(Activity activity)
+        private void Remove(Activity activity)
         {
             lock (_stack)
                 _stack.Remove(activity);
             lock (_windows)
                 _windows.RemoveAll(x => x.Owner == activity);
-            lock (_receivers)
-                _receivers.RemoveAll(x => x.Context == activity);
-            return activity;
         }
 
         private void Crash(Exception e)
@@ -566,7 +509,7 @@ namespace AndroidStub
         {
             var view = Touchable(id);
             var popup = WindowsOf(Top).OfType<ListPopupWindow>().LastOrDefault(x => x.AnchorView == view);
-            var count = popup != null ? popup.Adapter?.Count ?? 0 : view is AdapterView a ? a.Count : view is TabLayout t ? t.TabCount
+            var count = popup != null ? popup.Adapter?.Count ?? 0 : view is AdapterView a ? a.Count : view is TabLayout t ? t.Tabs.Count
                 : view is ViewGroup g ? g.ChildCount : 0;
             if (n < 0 || n >= count)
                 throw new ArgumentOutOfRangeException(nameof(n), $"'{id}' has {count} rows");
@@ -578,8 +521,8 @@ namespace AndroidStub
                 case Spinner spinner:
                     spinner.SetSelection(n);
                     break;
-                case AdapterView list:
-                    list.PerformItemClick(n, longPress);
+                case AdapterView list when !longPress:
+                    list.PerformItemClick(n);
                     break;
                 case RecyclerView recycler:
                     if (longPress)
@@ -588,13 +531,13 @@ namespace AndroidStub
                         recycler.GetChildAt(n).PerformClick();
                     break;
                 case TabLayout tabs:
-                    tabs.GetTabAt(n).Select();
+                    tabs.Select(n);
                     break;
                 case ViewPager pager:
                     pager.CurrentItem = n;
                     break;
                 default:
-                    throw new InvalidOperationException($"'{id}' has no rows");
+                    throw new InvalidOperationException($"'{id}' has no rows to {(longPress ? "long-press" : "tap")}");
             }
         }
 
@@ -687,7 +630,7 @@ namespace AndroidStub
             if (view is RecyclerView recycler)
                 state.Add($"{recycler.ChildCount} rows");
             if (view is TabLayout tabs)
-                state.Add("tabs " + string.Join(" | ", Enumerable.Range(0, tabs.TabCount).Select(i => (i == tabs.SelectedTabPosition ? "*" : "") + tabs.GetTabAt(i).Text)));
+                state.Add("tabs " + string.Join(" | ", tabs.Tabs.Select((x, i) => (i == tabs.Selected ? "*" : "") + x)));
             if (name == null && string.IsNullOrEmpty(text) && state.Count == 0)
                 return null;
             return string.Join(" ", new[] { name, view.GetType().Name, string.IsNullOrEmpty(text) ? null : $"\"{text}\"" }.Concat(state).Where(x => x != null));

@@ -37,11 +37,11 @@ namespace Android.Support.V4.App
 
         public View View { get; private set; }
 
-        public string Tag { get; internal set; }
+        internal string Tag { get; set; }
 
-        public int Id { get; internal set; }
+        internal int Id { get; set; }
 
-        public bool IsAdded => Manager != null && State > 0;
+        internal bool IsAdded => Manager != null && State > 0;
 
         public bool HasOptionsMenu
         {
@@ -53,15 +53,9 @@ namespace Android.Support.V4.App
             }
         }
 
-        public FragmentManager FragmentManager => Manager;
-
         public FragmentManager ChildFragmentManager => _children ??= new FragmentManager(null, this);
 
         public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);
-
-        public Android.Content.Res.Resources Resources => Activity.Resources;
-
-        public string GetString(int resId) => Activity.GetString(resId);
 
         internal IEnumerable<Fragment> Children => _children?.Added ?? Enumerable.Empty<Fragment>();
 
@@ -69,45 +63,9 @@ namespace Android.Support.V4.App
         {
         }
 
-        public virtual void OnCreate(Bundle savedInstanceState)
-        {
-        }
-
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
 
-        public virtual void OnViewCreated(View view, Bundle savedInstanceState)
-        {
-        }
-
-        public virtual void OnActivityCreated(Bundle savedInstanceState)
-        {
-        }
-
-        public virtual void OnStart()
-        {
-        }
-
         public virtual void OnResume()
-        {
-        }
-
-        public virtual void OnPause()
-        {
-        }
-
-        public virtual void OnStop()
-        {
-        }
-
-        public virtual void OnDestroyView()
-        {
-        }
-
-        public virtual void OnDestroy()
-        {
-        }
-
-        public virtual void OnDetach()
         {
         }
 
@@ -138,10 +96,8 @@ namespace Android.Support.V4.App
         internal virtual void CreateView()
         {
             View = OnCreateView(LayoutInflater, Container, null);
-            if (View == null)
-                return;
-            Container?.AddView(View);
-            OnViewCreated(View, null);
+            if (View != null)
+                Container?.AddView(View);
         }
 
         internal virtual void Started()
@@ -163,14 +119,11 @@ namespace Android.Support.V4.App
                 {
                     case 0:
                         OnAttach(Activity);
-                        OnCreate(null);
                         break;
                     case 1:
                         CreateView();
-                        OnActivityCreated(null);
                         break;
                     case 2:
-                        OnStart();
                         Started();
                         break;
                     default:
@@ -183,24 +136,10 @@ namespace Android.Support.V4.App
             while (State > target)
             {
                 _children?.Dispatch(State - 1);
-                switch (State)
-                {
-                    case 4:
-                        OnPause();
-                        break;
-                    case 3:
-                        OnStop();
-                        break;
-                    case 2:
-                        OnDestroyView();
-                        DestroyView();
-                        break;
-                    default:
-                        OnDestroy();
-                        OnDetach();
-                        _children = null;
-                        break;
-                }
+                if (State == 2)
+                    DestroyView();
+                if (State == 1)
+                    _children = null;
                 State--;
             }
         }
@@ -210,7 +149,6 @@ namespace Android.Support.V4.App
     {
         private readonly FragmentActivity _activity;
         private readonly Fragment _parent;
-        private readonly Stack<List<(Fragment Fragment, ViewGroup Container, int Id, string Tag)>> _backStack = new Stack<List<(Fragment, ViewGroup, int, string)>>();
 
         internal FragmentManager(FragmentActivity activity, Fragment parent)
         {
@@ -224,32 +162,9 @@ namespace Android.Support.V4.App
 
         private int State => _parent?.State ?? _activity.State;
 
-        public IList<Fragment> Fragments => Added.ToList();
-
-        public int BackStackEntryCount => _backStack.Count;
-
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
-        public Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(x => x.Tag == tag);
-
-        public Fragment FindFragmentById(int id) => Added.LastOrDefault(x => x.Id == id);
-
-        /// <summary>
-        /// Puts back the fragments as they were before the last transaction added to the back stack.
-        /// </summary>
-        public bool PopBackStackImmediate()
-        {
-            if (_backStack.Count == 0)
-                return false;
-            var saved = _backStack.Pop();
-            foreach (var fragment in Added.Where(x => saved.All(s => s.Fragment != x)).ToList())
-                Remove(fragment);
-            foreach (var s in saved.Where(x => !Added.Contains(x.Fragment)))
-                Add(s.Fragment, s.Container, s.Id, s.Tag);
-            return true;
-        }
-
-        internal void SaveBackStack() => _backStack.Push(Added.Select(x => (x, x.Container, x.Id, x.Tag)).ToList());
+        internal Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(x => x.Tag == tag);
 
         internal ViewGroup Container(int id)
         {
@@ -287,64 +202,35 @@ namespace Android.Support.V4.App
 
     public class FragmentTransaction : Java.Lang.Object
     {
-        public const int TransitNone = 0;
-        public const int TransitFragmentOpen = 4097;
         public const int TransitFragmentFade = 4099;
-        public const int TransitFragmentClose = 8194;
 
         private readonly FragmentManager _manager;
         private readonly List<Action> _operations = new List<Action>();
-        private bool _addToBackStack;
 
         internal FragmentTransaction(FragmentManager manager)
         {
             _manager = manager;
         }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
-
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) =>
-            Operation(() => _manager.Add(fragment, _manager.Container(containerViewId), containerViewId, tag));
-
         public FragmentTransaction Add(Fragment fragment, string tag) => Operation(() => _manager.Add(fragment, null, 0, tag));
 
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
-
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Operation(() =>
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Operation(() =>
         {
             foreach (var old in _manager.Added.Where(x => x.Id == containerViewId && x != fragment).ToList())
                 _manager.Remove(old);
             if (!_manager.Added.Contains(fragment))
-                _manager.Add(fragment, _manager.Container(containerViewId), containerViewId, tag);
+                _manager.Add(fragment, _manager.Container(containerViewId), containerViewId, null);
         });
 
-        public FragmentTransaction Remove(Fragment fragment) => Operation(() => _manager.Remove(fragment));
-
         public FragmentTransaction SetTransition(int transit) => this;
-
-        public FragmentTransaction AddToBackStack(string name)
-        {
-            _addToBackStack = true;
-            return this;
-        }
 
         /// <summary>
         /// Runs on the UI loop after the current work, as Android does.
         /// </summary>
         public int Commit()
         {
-            Looper.Main.Post(CommitNow);
+            Looper.Main.Post(() => _operations.ForEach(x => x()));
             return 0;
-        }
-
-        public int CommitAllowingStateLoss() => Commit();
-
-        public void CommitNow()
-        {
-            if (_addToBackStack)
-                _manager.SaveBackStack();
-            foreach (var operation in _operations)
-                operation();
         }
 
         private FragmentTransaction Operation(Action operation)
@@ -359,12 +245,6 @@ namespace Android.Support.V4.App
         private FragmentManager _fragments;
 
         public FragmentManager SupportFragmentManager => _fragments ??= new FragmentManager(this, null);
-
-        public override void OnBackPressed()
-        {
-            if (_fragments?.PopBackStackImmediate() != true)
-                base.OnBackPressed();
-        }
 
         internal override void Dispatch(int state) => _fragments?.Dispatch(state);
 
@@ -395,20 +275,15 @@ namespace Android.Support.V4.App
 
     public class DialogFragment : Fragment
     {
-        public Dialog Dialog { get; private set; }
-
-        public bool Cancelable { get; set; } = true;
+        internal Dialog Dialog { get; private set; }
 
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
 
         public void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
 
-        public void Dismiss() => Dialog?.Dismiss();
-
         internal override void CreateView()
         {
             Dialog = OnCreateDialog(null);
-            Dialog.SetCancelable(Cancelable);
             Dialog.Dismissed = () => Looper.Main.Post(() => Manager?.Remove(this));
             base.CreateView();
             if (View != null)
@@ -457,12 +332,6 @@ namespace Android.Support.V4.App
 namespace Android.Support.V4.View
 {
     using View = Android.Views.View;
-
-    public static class GravityCompat
-    {
-        public const int Start = 8388611;
-        public const int End = 8388613;
-    }
 
     public abstract class PagerAdapter : Java.Lang.Object
     {
@@ -529,36 +398,29 @@ namespace Android.Support.V4.Widget
     using View = Android.Views.View;
 
     /// <summary>
-    /// The first child is the content; the others are drawers, on screen only while open.
+    /// The first child is the content; the others are drawers, on screen only while open (the
+    /// device opens it to choose an item).
     /// </summary>
     public class DrawerLayout : ViewGroup
     {
         private readonly List<IDrawerListener> _listeners = new List<IDrawerListener>();
         private bool _open;
 
-        public DrawerLayout(Context context) : base(context)
-        {
-        }
-
         public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
 
+        internal bool IsOpen => _open;
+
         public void AddDrawerListener(IDrawerListener listener) => _listeners.Add(listener);
 
-        public void RemoveDrawerListener(IDrawerListener listener) => _listeners.Remove(listener);
-
-        public bool IsDrawerOpen(int gravity) => _open;
-
-        public void OpenDrawer(int gravity)
+        internal void OpenDrawer()
         {
             if (_open)
                 return;
             _open = true;
             _listeners.ToList().ForEach(x => x.OnDrawerOpened(GetChildAt(1)));
         }
-
-        public void CloseDrawer(int gravity) => CloseDrawers();
 
         public void CloseDrawers()
         {
@@ -575,10 +437,6 @@ namespace Android.Support.V4.Widget
             void OnDrawerClosed(View drawerView);
 
             void OnDrawerOpened(View drawerView);
-
-            void OnDrawerSlide(View drawerView, float slideOffset);
-
-            void OnDrawerStateChanged(int newState);
         }
     }
 }
@@ -593,7 +451,7 @@ namespace Android.Support.V4.Content
     public class FileProvider : Java.Lang.Object
     {
         public static Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) =>
-            Net.Uri.Parse($"content://{authority}/{System.IO.Path.GetFileName(file.Path)}");
+            new Net.Uri($"content://{authority}/{System.IO.Path.GetFileName(file.Path)}");
     }
 }
 
@@ -619,25 +477,8 @@ namespace Android.Support.V7.App
             _toolbar = toolbar;
         }
 
-        public string Title
-        {
-            get => _toolbar?.Title;
-            set
-            {
-                if (_toolbar != null)
-                    _toolbar.Title = value;
-            }
-        }
+        internal string Title => _toolbar?.Title;
 
-        public string Subtitle { get; set; }
-
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp)
-        {
-        }
-
-        public void SetHomeButtonEnabled(bool enabled)
-        {
-        }
     }
 
     public class AlertDialog : Dialog
@@ -761,14 +602,6 @@ namespace Android.Support.V7.App
         {
         }
 
-        public virtual void OnDrawerSlide(Android.Views.View drawerView, float slideOffset)
-        {
-        }
-
-        public virtual void OnDrawerStateChanged(int newState)
-        {
-        }
-
         public void SyncState()
         {
         }
@@ -779,10 +612,6 @@ namespace Android.Support.V7.Widget
 {
     public class CardView : FrameLayout
     {
-        public CardView(Context context) : base(context)
-        {
-        }
-
         public CardView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -790,16 +619,12 @@ namespace Android.Support.V7.Widget
 
     public class Toolbar : ViewGroup
     {
-        public Toolbar(Context context) : base(context)
-        {
-        }
-
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             Title = ResourceFiles.Text((attrs as AttributeSet)?["title"]);
         }
 
-        public string Title { get; set; }
+        internal string Title { get; }
     }
 
     public class SearchView : Android.Widget.SearchView
@@ -819,19 +644,14 @@ namespace Android.Support.V7.Widget
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
-
-        public LinearLayoutManager(Context context) : this(context, Vertical, false)
-        {
-        }
 
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout)
         {
             Orientation = orientation;
         }
 
-        public int Orientation { get; set; }
+        public int Orientation { get; }
     }
 
     public class DividerItemDecoration : RecyclerView.ItemDecoration
@@ -848,11 +668,6 @@ namespace Android.Support.V7.Widget
     {
         private readonly List<ViewHolder> _holders = new List<ViewHolder>();
         private Adapter _adapter;
-        private LayoutManager _layout;
-
-        public RecyclerView(Context context) : base(context)
-        {
-        }
 
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -870,21 +685,15 @@ namespace Android.Support.V7.Widget
             RequestLayoutPass();
         }
 
-        public Adapter GetAdapter() => _adapter;
-
-        public void SetLayoutManager(LayoutManager layout) => _layout = layout;
-
-        public LayoutManager GetLayoutManager() => _layout;
+        public void SetLayoutManager(LayoutManager layout)
+        {
+        }
 
         public void AddItemDecoration(ItemDecoration decor)
         {
         }
 
         public void SmoothScrollToPosition(int position)
-        {
-        }
-
-        public void ScrollToPosition(int position)
         {
         }
 
@@ -935,10 +744,6 @@ namespace Android.Support.V7.Widget
             public void NotifyDataSetChanged() => Owner?.RequestLayoutPass();
 
             public void NotifyItemChanged(int position) => Owner?.RequestLayoutPass();
-
-            public void NotifyItemInserted(int position) => Owner?.RequestLayoutPass();
-
-            public void NotifyItemRemoved(int position) => Owner?.RequestLayoutPass();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -951,8 +756,6 @@ namespace Android.Support.V7.Widget
             public Android.Views.View ItemView { get; }
 
             public int AdapterPosition { get; internal set; } = -1;
-
-            public int LayoutPosition => AdapterPosition;
 
             internal int ItemViewType { get; set; }
         }
@@ -971,35 +774,16 @@ namespace Android.Support.Design.Widget
 {
     using Android.Support.V4.View;
 
-    public class FloatingActionButton : ImageButton
-    {
-        public FloatingActionButton(Context context) : base(context)
-        {
-        }
-
-        public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-    }
-
     public class TabLayout : FrameLayout
     {
-        private readonly List<Tab> _tabs = new List<Tab>();
+        private readonly List<string> _tabs = new List<string>();
         private ViewPager _pager;
-
-        public TabLayout(Context context) : base(context)
-        {
-        }
 
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
 
-        public int TabCount => _tabs.Count;
-
-        public int SelectedTabPosition => _pager?.CurrentItem ?? -1;
-
-        public Tab GetTabAt(int index) => index >= 0 && index < _tabs.Count ? _tabs[index] : null;
+        internal IReadOnlyList<string> Tabs => _tabs;
 
         public void SetupWithViewPager(ViewPager viewPager)
         {
@@ -1013,52 +797,30 @@ namespace Android.Support.Design.Widget
             _tabs.Clear();
             var adapter = _pager?.Adapter;
             for (var i = 0; i < (adapter?.Count ?? 0); i++)
-                _tabs.Add(new Tab(this, i, adapter.GetPageTitleFormatted(i)?.ToString()));
+                _tabs.Add(adapter.GetPageTitleFormatted(i)?.ToString());
         }
 
-        public class Tab : Java.Lang.Object
-        {
-            private readonly TabLayout _parent;
+        internal void Select(int position) => _pager.CurrentItem = position;
 
-            internal Tab(TabLayout parent, int position, string text)
-            {
-                _parent = parent;
-                Position = position;
-                Text = text;
-            }
-
-            public int Position { get; }
-
-            public string Text { get; set; }
-
-            public void Select() => _parent._pager.CurrentItem = Position;
-        }
+        internal int Selected => _pager?.CurrentItem ?? -1;
     }
 
     public class NavigationView : FrameLayout
     {
-        public NavigationView(Context context) : base(context)
-        {
-        }
-
         public NavigationView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             var menu = (attrs as AttributeSet)?["menu"];
             if (menu != null)
-                new MenuInflater(context).Inflate(ResourceFiles.Ref(menu), Menu);
+                InflateMenu(ResourceFiles.Ref(menu));
         }
 
-        public IMenu Menu { get; } = new Menu();
+        internal Menu Menu { get; } = new Menu();
 
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 
         public void InflateMenu(int resId) => new MenuInflater(Context).Inflate(resId, Menu);
 
-        public void SetCheckedItem(int id)
-        {
-            for (var i = 0; i < Menu.Size(); i++)
-                Menu.GetItem(i).SetChecked(Menu.GetItem(i).ItemId == id);
-        }
+        public void SetCheckedItem(int id) => Menu.Items.ForEach(x => x.IsChecked = x.ItemId == id);
 
         internal void Select(IMenuItem item) => NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(true, item));
 
@@ -1079,7 +841,6 @@ namespace Android.Support.Design.Widget
     public class Snackbar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2;
-        public const int LengthShort = -1;
         public const int LengthLong = 0;
 
         private readonly string _text;

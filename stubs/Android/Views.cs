@@ -47,13 +47,7 @@ namespace Android.Views
 
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
 
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-
         public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-    }
-
-    public interface IViewParent
-    {
     }
 
     public class View : Java.Lang.Object
@@ -93,8 +87,6 @@ namespace Android.Views
 
         internal virtual bool DefaultFocusable => false;
 
-        public IViewParent Parent => ParentGroup;
-
         internal ViewGroup ParentGroup { get; set; }
 
         public Drawable Background { get; set; }
@@ -113,13 +105,9 @@ namespace Android.Views
 
         public int Height => 0;
 
-        public int Width => 0;
-
         public OverScrollMode OverScrollMode { get; set; }
 
         public IBinder WindowToken { get; } = new Binder();
-
-        public bool IsFocused => (Context as App.Activity)?.CurrentFocus == this;
 
         public event EventHandler Click;
 
@@ -144,7 +132,7 @@ namespace Android.Views
 
         public void SetBackgroundResource(int resid) => Background = new Drawable();
 
-        public virtual bool PerformClick()
+        internal virtual bool PerformClick()
         {
             if (Click != null)
                 Click(this, EventArgs.Empty);
@@ -157,7 +145,7 @@ namespace Android.Views
 
         public bool CallOnClick() => PerformClick();
 
-        public bool PerformLongClick()
+        internal bool PerformLongClick()
         {
             if (LongClick == null)
                 return false;
@@ -178,11 +166,10 @@ namespace Android.Views
             return true;
         }
 
-        public bool RequestFocus()
+        internal void RequestFocus()
         {
             if (Context is App.Activity activity)
                 activity.Focused = this;
-            return true;
         }
 
         public void ClearFocus()
@@ -231,7 +218,7 @@ namespace Android.Views
         }
     }
 
-    public class ViewGroup : View, IViewParent
+    public class ViewGroup : View
     {
         private readonly List<View> _children = new List<View>();
 
@@ -243,7 +230,7 @@ namespace Android.Views
         {
         }
 
-        public int ChildCount => _children.Count;
+        internal int ChildCount => _children.Count;
 
         internal IReadOnlyList<View> Children => _children;
 
@@ -251,18 +238,12 @@ namespace Android.Views
 
         public void AddView(View child) => AddView(child, -1);
 
-        public void AddView(View child, int index)
+        internal void AddView(View child, int index)
         {
             if (child.ParentGroup != null)
                 throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             child.ParentGroup = this;
             _children.Insert(index < 0 ? _children.Count : index, child);
-        }
-
-        public void AddView(View child, LayoutParams @params)
-        {
-            child.LayoutParameters = @params;
-            AddView(child);
         }
 
         public void RemoveView(View view)
@@ -271,7 +252,7 @@ namespace Android.Views
                 view.ParentGroup = null;
         }
 
-        public void RemoveAllViews()
+        internal void RemoveAllViews()
         {
             foreach (var child in _children)
                 child.ParentGroup = null;
@@ -316,12 +297,12 @@ namespace Android.Views
 
     public class LayoutInflater : Java.Lang.Object
     {
+        private readonly Context _context;
+
         private LayoutInflater(Context context)
         {
-            Context = context;
+            _context = context;
         }
-
-        public Context Context { get; }
 
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
 
@@ -329,7 +310,7 @@ namespace Android.Views
 
         public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            var view = Inflater.Inflate(Context, resource);
+            var view = Inflater.Inflate(_context, resource);
             if (root == null || !attachToRoot)
                 return view;
             root.AddView(view);
@@ -339,32 +320,16 @@ namespace Android.Views
 
     public interface IMenu
     {
-        int Size();
-
-        IMenuItem GetItem(int index);
-
         IMenuItem FindItem(int id);
-
-        void Clear();
     }
 
     public interface IMenuItem
     {
         int ItemId { get; }
 
-        Java.Lang.ICharSequence TitleFormatted { get; }
-
         View ActionView { get; }
 
-        bool IsVisible { get; }
-
-        bool IsChecked { get; }
-
         IMenuItem SetTitle(Java.Lang.ICharSequence title);
-
-        IMenuItem SetVisible(bool visible);
-
-        IMenuItem SetChecked(bool @checked);
     }
 
     public static class IMenuItemExtensions
@@ -421,9 +386,7 @@ namespace Android.Views
 
         public string Title { get; set; }
 
-        public IMenu Menu { get; } = new Menu();
-
-        public MenuInflater MenuInflater => new MenuInflater(_activity);
+        internal IMenu Menu { get; } = new Menu();
 
         public void Finish()
         {
@@ -466,21 +429,12 @@ namespace Android.Text
 {
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int before, int after)
+        public TextChangedEventArgs(IEnumerable<char> text)
         {
             Text = text;
-            Start = start;
-            BeforeCount = before;
-            AfterCount = after;
         }
 
         public IEnumerable<char> Text { get; }
-
-        public int Start { get; }
-
-        public int BeforeCount { get; }
-
-        public int AfterCount { get; }
     }
 }
 
@@ -516,8 +470,6 @@ namespace Android.Graphics
         }
 
         public static Color Red => new Color(unchecked((int)0xFFFF0000));
-
-        public int ToArgb() => _argb;
     }
 
     public class Canvas : Java.Lang.Object
@@ -535,10 +487,7 @@ namespace Android.Graphics.Drawables
     {
         public ColorDrawable(Color color)
         {
-            Color = color;
         }
-
-        public Color Color { get; }
     }
 }
 
@@ -645,13 +594,7 @@ namespace AndroidStub
     {
         internal readonly List<MenuItem> Items = new List<MenuItem>();
 
-        public int Size() => Items.Count;
-
-        public IMenuItem GetItem(int index) => Items[index];
-
         public IMenuItem FindItem(int id) => Items.FirstOrDefault(x => x.ItemId == id);
-
-        public void Clear() => Items.Clear();
     }
 
     internal sealed class MenuItem : Java.Lang.Object, IMenuItem
@@ -665,29 +608,15 @@ namespace AndroidStub
 
         internal string Title { get; set; }
 
-        public Java.Lang.ICharSequence TitleFormatted => new Java.Lang.String(Title);
-
         public View ActionView { get; internal set; }
 
-        public bool IsVisible { get; internal set; } = true;
+        internal bool IsVisible { get; set; } = true;
 
-        public bool IsChecked { get; internal set; }
+        internal bool IsChecked { get; set; }
 
         public IMenuItem SetTitle(Java.Lang.ICharSequence title)
         {
             Title = title?.ToString();
-            return this;
-        }
-
-        public IMenuItem SetVisible(bool visible)
-        {
-            IsVisible = visible;
-            return this;
-        }
-
-        public IMenuItem SetChecked(bool @checked)
-        {
-            IsChecked = @checked;
             return this;
         }
     }

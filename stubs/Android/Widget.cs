@@ -41,13 +41,12 @@ namespace Android.Widget
             get => _text;
             set
             {
-                var before = _text.Length;
                 _text = value ?? "";
-                TextChanged?.Invoke(this, new TextChangedEventArgs(_text, 0, before, _text.Length));
+                TextChanged?.Invoke(this, new TextChangedEventArgs(_text));
             }
         }
 
-        public string Hint { get; set; }
+        internal string Hint { get; }
 
         public string Error { get; set; }
 
@@ -74,13 +73,10 @@ namespace Android.Widget
 
         internal override bool DefaultFocusable => true;
 
-        public int SelectionStart { get; private set; }
-
         public void SetSelection(int index)
         {
             if (index < 0 || index > Text.Length)
                 throw new IndexOutOfRangeException($"setSelection({index}) out of bounds");
-            SelectionStart = index;
         }
     }
 
@@ -98,10 +94,6 @@ namespace Android.Widget
     public class CompoundButton : Button
     {
         private bool _checked;
-
-        public CompoundButton(Context context) : base(context)
-        {
-        }
 
         public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
@@ -125,7 +117,7 @@ namespace Android.Widget
         /// <summary>
         /// A tap toggles the box, then runs the click handlers.
         /// </summary>
-        public override bool PerformClick()
+        internal override bool PerformClick()
         {
             Checked = !Checked;
             base.PerformClick();
@@ -145,10 +137,6 @@ namespace Android.Widget
 
     public class CheckBox : CompoundButton
     {
-        public CheckBox(Context context) : base(context)
-        {
-        }
-
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -156,25 +144,13 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-        public ImageView(Context context) : base(context)
-        {
-        }
-
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public void SetImageResource(int resId)
         {
         }
     }
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context)
-        {
-        }
-
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -182,10 +158,6 @@ namespace Android.Widget
 
     public class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context)
-        {
-        }
-
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             Max = int.TryParse((attrs as AttributeSet)?["max"], out var max) ? max : 100;
@@ -193,7 +165,7 @@ namespace Android.Widget
 
         public int Progress { get; set; }
 
-        public int Max { get; set; } = 100;
+        internal int Max { get; } = 100;
     }
 
     public class FrameLayout : ViewGroup
@@ -209,10 +181,6 @@ namespace Android.Widget
 
     public class ScrollView : FrameLayout
     {
-        public ScrollView(Context context) : base(context)
-        {
-        }
-
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -220,10 +188,6 @@ namespace Android.Widget
 
     public class RelativeLayout : ViewGroup
     {
-        public RelativeLayout(Context context) : base(context)
-        {
-        }
-
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -253,20 +217,7 @@ namespace Android.Widget
         {
         }
 
-        public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
         public DateTime DateTime { get; set; } = DateTime.Today;
-
-        public int Year => DateTime.Year;
-
-        /// <summary>
-        /// Counts from 0, as on Android.
-        /// </summary>
-        public int Month => DateTime.Month - 1;
-
-        public int DayOfMonth => DateTime.Day;
     }
 
     public interface IAdapter
@@ -382,8 +333,6 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
-        public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
-
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
         /// <summary>
@@ -395,14 +344,7 @@ namespace Android.Widget
             RequestLayoutPass();
         }
 
-        internal void PerformItemClick(int position, bool longClick)
-        {
-            var view = GetChildAt(position);
-            if (longClick)
-                ItemLongClick?.Invoke(this, new ItemLongClickEventArgs(true, this, view, position, position));
-            else
-                ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, position));
-        }
+        internal void PerformItemClick(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(this, GetChildAt(position), position, position));
 
         /// <summary>
         /// A new adapter selects its first row at once and reports it on the next layout pass.
@@ -448,29 +390,10 @@ namespace Android.Widget
         {
             public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
             {
-                Parent = parent;
-                View = view;
                 Position = position;
-                Id = id;
             }
-
-            public AdapterView Parent { get; }
-
-            public View View { get; }
 
             public int Position { get; }
-
-            public long Id { get; }
-        }
-
-        public class ItemLongClickEventArgs : ItemClickEventArgs
-        {
-            public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) : base(parent, view, position, id)
-            {
-                Handled = handled;
-            }
-
-            public bool Handled { get; set; }
         }
 
         public class ItemSelectedEventArgs : ItemClickEventArgs
@@ -516,10 +439,6 @@ namespace Android.Widget
 
     public class Spinner : AdapterView<ISpinnerAdapter>
     {
-        public Spinner(Context context) : base(context, null)
-        {
-        }
-
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -540,8 +459,6 @@ namespace Android.Widget
         public View AnchorView { get; set; }
 
         public int Height { get; set; }
-
-        public int Width { get; set; }
 
         public bool IsShowing { get; private set; }
 
@@ -582,9 +499,9 @@ namespace Android.Widget
 
         internal override bool DefaultFocusable => true;
 
-        public string Query { get; private set; } = "";
+        internal string Query { get; private set; } = "";
 
-        public string QueryHint { get; private set; }
+        internal string QueryHint { get; private set; }
 
         public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
 
@@ -619,7 +536,6 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short = 0,
         Long = 1
     }
 
@@ -633,8 +549,6 @@ namespace Android.Widget
         }
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
-
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast(ResourceFiles.String(resId));
 
         public void Show() => Device.Current.Message("Toast: " + _text);
     }

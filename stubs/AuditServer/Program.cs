@@ -118,7 +118,7 @@ namespace JalleTro.AuditServer
                     return Error(401, "Usuário e/ou senha inválidos");
                 var token = Guid.NewGuid().ToString("N");
                 var criacao = DateTimeOffset.UtcNow;
-                tokens[token] = ((long)usuario["id"], criacao.AddHours(12));
+                tokens[token] = ((long)usuario["id"], criacao.AddDays(1));
                 var dispositivo = (string)auth["dispositivoId"] ?? "";
                 dispositivos.TryAdd(dispositivo, dispositivos.Count + 1);
                 return Results.Json(new JsonObject

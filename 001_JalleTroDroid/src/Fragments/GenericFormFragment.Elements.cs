@@ -100,7 +100,7 @@ namespace JalleTro.Droid.Fragments
         {
             var view = inflater.Inflate(Resource.Layout.generic_form_element_date, container, false);
             var dateEditText = view.FindViewById<DateEditText>(Resource.Id.txt_value);
-            dateEditText.FragmentManager = FragmentManager;
+            dateEditText.FragmentManager = Activity.SupportFragmentManager;
             if (DateTime.TryParse(value, out var data))
                 dateEditText.SetValue(data);
             else

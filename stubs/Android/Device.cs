@@ -116,8 +116,8 @@ namespace AndroidStub
             if (activity == null)
                 return null;
             var rid = IdOf(id);
-            var view = WindowsOf(activity).OfType<Dialog>().Reverse().Select(x => Shown(x.Root, rid, Nth(id))).FirstOrDefault(x => x != null)
-                ?? Shown(activity.Content, rid, Nth(id)) ?? ActionView(activity, rid) ?? activity.FindViewById(rid);
+            var view = WindowsOf(activity).OfType<Dialog>().Reverse().Select(x => Shown(x.Root, id)).FirstOrDefault(x => x != null)
+                ?? Shown(activity.Content, id) ?? ActionView(activity, rid) ?? activity.FindViewById(rid);
             return (T)view;
         });
 
@@ -483,11 +483,12 @@ namespace AndroidStub
         private static int IdOf(string name)
         {
             var id = name == "home" ? Android.Resource.Id.Home : ResourceFiles.Id("id", name.Split('#')[0]);
-            return id != 0 ? id : throw new ArgumentException($"Unknown id '{name}'");
+            return id != 0 ? id : -1;
         }
 
         /// <summary>
-        /// "ID#N" names the N-th (from 0) view on screen with that id, as in a form's repeated fields.
+        /// "ID#N" names the N-th (from 0) view on screen with that id, as in a form's repeated fields;
+        /// a view made in code without an id is named by its class (e.g. "EditText").
         /// </summary>
         private static int Nth(string name) => name.Contains('#') ? int.Parse(name.Split('#')[1]) : 0;
 
@@ -500,9 +501,9 @@ namespace AndroidStub
             var id = IdOf(name);
             var dialog = WindowsOf(activity).OfType<Dialog>().LastOrDefault();
             if (dialog != null)
-                return Shown(dialog.Root, id, Nth(name)) ?? throw new InvalidOperationException($"No view '{name}' in the open dialog");
+                return Shown(dialog.Root, name) ?? throw new InvalidOperationException($"No view '{name}' in the open dialog");
             activity = ActivityWindow();
-            return Shown(activity.Content, id, Nth(name)) ?? ActionView(activity, id) ?? throw new InvalidOperationException($"No view '{name}' on screen");
+            return Shown(activity.Content, name) ?? ActionView(activity, id) ?? throw new InvalidOperationException($"No view '{name}' on screen");
         }
 
         private void Row(string id, int n, bool longPress)
@@ -543,18 +544,18 @@ namespace AndroidStub
 
         private static View ActionView(Activity activity, int id) => activity.OptionsMenu.FindItem(id)?.ActionView;
 
-        private static View Shown(View view, int id, int nth = 0) => AllShown(view, id).ElementAtOrDefault(nth);
+        private static View Shown(View view, string name) => AllShown(view, IdOf(name), name.Split('#')[0]).ElementAtOrDefault(Nth(name));
 
-        private static IEnumerable<View> AllShown(View view, int id)
+        private static IEnumerable<View> AllShown(View view, int id, string type)
         {
             if (view.Visibility != ViewStates.Visible)
                 yield break;
-            if (view.Id == id)
+            if (view.Id == id && (id != -1 || view.GetType().Name == type))
                 yield return view;
             if (view is ViewGroup group)
             {
                 foreach (var child in group.Children.Where(group.Shows).ToList())
-                    foreach (var found in AllShown(child, id))
+                    foreach (var found in AllShown(child, id, type))
                         yield return found;
             }
         }

@@ -92,7 +92,7 @@ namespace JalleTro.Tests
                 Assert.Equal(3, LayoutManager.FromJson(documento.Modelo.Json).Sections.Count());
                 var dados = unitOfWork.AuditoriaDadoRepo.Get(x => x.DocumentoId == documento.DocumentoId);
                 Assert.Equal("FEBRE;TOSSE", dados.Single(x => x.Variavel == "SINAIS").Valor);
-                Assert.Equal("120.50", dados.Single(x => x.Variavel == "TOTAL_CONTA").Valor);
+                Assert.Equal("120,50", dados.Single(x => x.Variavel == "TOTAL_CONTA").Valor);
                 Assert.Equal(1, dados.Single(x => x.Variavel == "VALOR_ITEM").Agrupador);
 
                 Assert.Equal(2, unitOfWork.OperadoraRepo.Get().Count);

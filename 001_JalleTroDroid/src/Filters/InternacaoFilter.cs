@@ -51,9 +51,8 @@ namespace JalleTro.Droid.Filters
 
             if (DataInternacao.HasValue)
             {
-                // DateTime equality compares the time as well, so only admissions with exactly
-                // this date and time are kept.
-                colecao = colecao.Where(x => x.DataInternacao == DataInternacao.Value);
+                // Only the day is compared: the picker gives midnight, admissions carry their time.
+                colecao = colecao.Where(x => x.DataInternacao.Date == DataInternacao.Value.Date);
             }
 
             if (!string.IsNullOrWhiteSpace(NumeroGuia))

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using AndroidStub;
 using JalleTro.Droid;
 using JalleTro.Droid.Activities;
@@ -14,26 +13,27 @@ namespace JalleTro.Tests.Droid
 {
     // Jobs 6 and 8-15, 21, 22: a stay, its documents and audit forms, procedures, history, extensions
     // and discharge, on the device against the audit server's seed (stay G-2024-0001 is remote id 9001).
-    public class StayTests : IAsyncLifetime
+    // The tests stay on their own thread (no await), as the device counts the busy pool threads.
+    public class StayTests : IDisposable
     {
-        private ServerFixture _server;
-        private Device _device;
+        private readonly ServerFixture _server;
+        private readonly Device _device;
 
-        public async Task InitializeAsync()
+        public StayTests()
         {
-            _server = await ServerFixture.Start();
+            _server = ServerFixture.Start().GetAwaiter().GetResult();
             _device = new Device(typeof(App));
         }
 
-        public async Task DisposeAsync()
+        public void Dispose()
         {
-            await _server.DisposeAsync();
+            _server.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
 
         [Fact]
-        public async Task AddStay_RefusesAnEmptyGuia_ThenSavesItIntoTheFirstTab()
+        public void AddStay_RefusesAnEmptyGuia_ThenSavesItIntoTheFirstTab()
         {
-            await Entrar();
+            Entrar();
             _device.Nav("nav_iniciar_auditoria");
             _device.Menu("menu_add");
 
@@ -57,9 +57,9 @@ namespace JalleTro.Tests.Droid
         }
 
         [Fact]
-        public async Task OpenStay_ShowsItsDocumentsProceduresAndExtensions()
+        public void OpenStay_ShowsItsDocumentsProceduresAndExtensions()
         {
-            await Entrar();
+            Entrar();
             _device.Nav("nav_iniciar_auditoria");
             _device.Item("tabLayout", 1);
 
@@ -75,9 +75,9 @@ namespace JalleTro.Tests.Droid
         }
 
         [Fact]
-        public async Task NewDocument_EveryElementTypeAGrouperLineAndTheTotalAreStored()
+        public void NewDocument_EveryElementTypeAGrouperLineAndTheTotalAreStored()
         {
-            await Entrar();
+            Entrar();
             AbrirInternacao();
             _device.Tap("btn_add_doc");
             _device.Menu("action_save");
@@ -117,9 +117,9 @@ namespace JalleTro.Tests.Droid
         }
 
         [Fact]
-        public async Task FinishDocument_AsksForAnEmptyRequiredField_ThenLocksItAndSyncsItUp()
+        public void FinishDocument_AsksForAnEmptyRequiredField_ThenLocksItAndSyncsItUp()
         {
-            await Entrar();
+            Entrar();
             AbrirInternacao();
             _device.Item("recycler_docs", 0);
             _device.Type("txt_value#2", "");
@@ -135,15 +135,15 @@ namespace JalleTro.Tests.Droid
             Assert.Contains("text_doc_status TextView \"Finalizado\"", _device.Screen());
             _device.Item("recycler_docs", 0);
             Assert.Contains("txt_value EditText \"Alta prevista\" disabled", _device.Screen());
-            await Sincronizar();
+            Sincronizar();
             using (var unitOfWork = new UnitOfWork())
                 Assert.Equal(3, unitOfWork.DocumentoRepo.Get().Single().InternalStatus);
         }
 
         [Fact]
-        public async Task DeleteDocuments_LongPressSelectsThem_TheActionDeletesThem()
+        public void DeleteDocuments_LongPressSelectsThem_TheActionDeletesThem()
         {
-            await Entrar();
+            Entrar();
             AbrirInternacao();
             _device.Tap("btn_add_doc");
             _device.Menu("action_save");
@@ -162,9 +162,9 @@ namespace JalleTro.Tests.Droid
         }
 
         [Fact]
-        public async Task Procedure_SearchNarrowsTheList_OneWithGuidelinesOpensThem()
+        public void Procedure_SearchNarrowsTheList_OneWithGuidelinesOpensThem()
         {
-            await Entrar();
+            Entrar();
             AbrirInternacao();
 
             _device.Type("text_busca_procedimento", "visita");
@@ -175,9 +175,9 @@ namespace JalleTro.Tests.Droid
         }
 
         [Fact]
-        public async Task History_OpensOnlyForUsersWithItsRole()
+        public void History_OpensOnlyForUsersWithItsRole()
         {
-            await Entrar();
+            Entrar();
             AbrirInternacao();
 
             _device.Tap("btn_historico");
@@ -189,9 +189,9 @@ namespace JalleTro.Tests.Droid
         }
 
         [Fact]
-        public async Task AddExtension_ThenAProcedureToIt_BothAreListedAndSyncUp()
+        public void AddExtension_ThenAProcedureToIt_BothAreListedAndSyncUp()
         {
-            await Entrar();
+            Entrar();
             AbrirInternacao();
 
             _device.Tap("btn_add_prorrogacao");
@@ -211,15 +211,15 @@ namespace JalleTro.Tests.Droid
             Assert.Contains("recycler_prorrogacoes RecyclerView 1 rows", screen);
             Assert.Contains("\"Procedimentos da prorrogação G-2024-0001-P2\"", screen);
             Assert.Contains("text_descricao TextView \"Dipirona 500 mg ampola\"", screen);
-            await Sincronizar();
+            Sincronizar();
             using (var unitOfWork = new UnitOfWork())
                 Assert.True(unitOfWork.InternacaoProrrogacaoRepository.GetById(x => x.NumeroGuia == "G-2024-0001-P2").RemoteId > 0);
         }
 
         [Fact]
-        public async Task Discharge_NeedsADate_ThenFinishesTheStayAndSyncsUp()
+        public void Discharge_NeedsADate_ThenFinishesTheStayAndSyncsUp()
         {
-            await Entrar();
+            Entrar();
             AbrirInternacao();
 
             _device.Tap("btn_alta");
@@ -234,7 +234,7 @@ namespace JalleTro.Tests.Droid
                 var internacao = unitOfWork.InternacaoRepo.GetById(x => x.RemoteId == 9001);
                 Assert.Equal((2, new DateTime(2024, 5, 20)), (internacao.Status, internacao.DataAlta));
             }
-            await Sincronizar();
+            Sincronizar();
             using (var unitOfWork = new UnitOfWork())
                 Assert.Equal(4, unitOfWork.InternacaoRepo.GetById(x => x.RemoteId == 9001).Status);
         }
@@ -284,21 +284,21 @@ namespace JalleTro.Tests.Droid
         }
 
         // Logs in on the login screen, then downloads the seed as the sync screen does.
-        private async Task Entrar()
+        private void Entrar()
         {
             _device.Launch();
             _device.Type("text_usuario", "auditor");
             _device.Type("text_senha", "auditor123");
             _device.Tap("btn_entrar");
-            await Sincronizar();
+            Sincronizar();
         }
 
-        private static async Task Sincronizar()
+        private static void Sincronizar()
         {
             var sync = new SyncRepository { UsuarioId = App.Instance.UsuarioId, Token = App.Instance.Token, Roles = App.Instance.Roles };
             var messages = new List<string>();
             sync.Messages += (sender, message) => messages.Add(message.Message);
-            await sync.Sync();
+            sync.Sync().GetAwaiter().GetResult();
             Assert.False(sync.HasError, string.Join("\n", messages));
         }
 

@@ -52,10 +52,9 @@ namespace JalleTro.Droid.Fragments
                         }
                         else
                         {
-                            // The date view is never filled here, so it shows whatever text the
-                            // layout gives it.
                             tvComunicado.Text = comunicado.DescricaoComunicado;
                             tvAutorComunicado.Text = comunicado.AutorComunicado;
+                            tvDataComunicado.Text = comunicado.DataCriacao.ToShortDateString();
                         }
                     }
                 }

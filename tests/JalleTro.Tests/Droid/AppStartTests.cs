@@ -100,6 +100,7 @@ namespace JalleTro.Tests.Droid
             screen = _device.Screen();
             Assert.DoesNotContain("Não Sincronizado", screen);
             Assert.Contains("tvComunicado TextView \"Novos formulários de auditoria disponíveis.\"", screen);
+            Assert.Contains("tvDataComunicado TextView \"30/04/2024\"", screen);
         }
 
         [Fact]

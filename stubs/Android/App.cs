@@ -99,6 +99,14 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnResume()
+        {
+        }
+
+        protected virtual void OnPause()
+        {
+        }
+
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
         }
@@ -196,7 +204,7 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Creates, resumes, pauses or destroys the activity, its fragments following.
+        /// Creates, resumes, pauses or destroys the activity, its fragments following (and pausing first).
         /// </summary>
         internal void MoveTo(int target)
         {
@@ -205,6 +213,8 @@ namespace Android.App
                 if (State == 0)
                     OnCreate(null);
                 State = State == 0 ? 2 : State + 1;
+                if (State == 4)
+                    OnResume();
                 Dispatch(State);
                 if (State == 4)
                     InvalidateOptionsMenu();
@@ -213,6 +223,8 @@ namespace Android.App
             {
                 State = State == 2 ? 0 : State - 1;
                 Dispatch(State);
+                if (State == 3)
+                    OnPause();
             }
         }
     }

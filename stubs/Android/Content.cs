@@ -82,6 +82,20 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent) => Device.Current.StartActivity(intent, null, null, -1);
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
+
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Device.Current.RegisterReceiver(receiver, this, filter);
+
+        public void UnregisterReceiver(BroadcastReceiver receiver) => Device.Current.UnregisterReceiver(receiver);
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        public IntentFilter(string action)
+        {
+            Action = action;
+        }
+
+        internal string Action { get; }
     }
 
     public class ContentResolver : Java.Lang.Object
@@ -320,16 +334,18 @@ namespace Android.OS
 namespace Android.Net
 {
     /// <summary>
-    /// The device is always connected.
+    /// The phone's network, which the device turns off and on.
     /// </summary>
     public class ConnectivityManager : Java.Lang.Object
     {
+        public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
+
         public NetworkInfo ActiveNetworkInfo => new NetworkInfo();
     }
 
     public class NetworkInfo : Java.Lang.Object
     {
-        public bool IsConnected => true;
+        public bool IsConnected => Device.Current.Connected;
     }
 
     public class Uri : Java.Lang.Object, OS.IParcelable

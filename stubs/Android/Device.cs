@@ -42,6 +42,7 @@ namespace AndroidStub
         private readonly int _otherBusyWorkers;
         private int _shownMessages;
         private long _timers;
+        private readonly List<(BroadcastReceiver Receiver, Context Context, string Action)> _receivers = new List<(BroadcastReceiver, Context, string)>();
         private Exception _crash;
 
         internal static Device Current { get; private set; }
@@ -85,6 +86,8 @@ namespace AndroidStub
                     return string.Join("\n", _messages);
             }
         }
+
+        internal bool Connected { get; private set; } = true;
 
         internal string AndroidId { get; } = Guid.NewGuid().ToString("N").Substring(0, 16);
 
@@ -213,6 +216,16 @@ namespace AndroidStub
             var picker = WindowsOf(RequireTop()).OfType<Dialog>().LastOrDefault() as DatePickerDialog ?? throw new InvalidOperationException("No date picker open");
             picker.DatePicker.DateTime = DateTime.ParseExact(date, "dd/MM/yyyy", CultureInfo.InvariantCulture);
             picker.Buttons[(int)DialogButtonType.Positive].PerformClick();
+        });
+
+        /// <summary>
+        /// Turns the phone's network on or off and sends the connectivity broadcast.
+        /// </summary>
+        public void Network(bool on) => Act(() =>
+        {
+            Connected = on;
+            foreach (var registered in _receivers.Where(x => x.Action == Android.Net.ConnectivityManager.ConnectivityAction).ToList())
+                registered.Receiver.OnReceive(registered.Context, new Intent(registered.Action));
         });
 
         public void Back() => Act(() =>
@@ -390,6 +403,26 @@ namespace AndroidStub
                 Top?.MoveTo(4);
             activity.MoveTo(0);
         }
+
+        /// <summary>
+        /// The connectivity broadcast is sticky: a receiver registered for it gets the current
+        /// state at once, on the UI loop, as Android does.
+        /// </summary>
+        internal Intent RegisterReceiver(BroadcastReceiver receiver, Context context, IntentFilter filter)
+        {
+            _receivers.Add((receiver, context, filter.Action));
+            if (filter.Action != Android.Net.ConnectivityManager.ConnectivityAction)
+                return null;
+            var sticky = new Intent(filter.Action);
+            Looper.Main.Post(() =>
+            {
+                if (_receivers.Any(x => x.Receiver == receiver))
+                    receiver.OnReceive(context, sticky);
+            });
+            return sticky;
+        }
+
+        internal void UnregisterReceiver(BroadcastReceiver receiver) => _receivers.RemoveAll(x => x.Receiver == receiver);
 
         internal void Show(object window, Context context)
         {

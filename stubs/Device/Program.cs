@@ -8,7 +8,7 @@ namespace AndroidStub
 {
     public static class Program
     {
-        private const string Usage = "IDs: resource id names, ID#N for the N-th on screen, a class name (EditText) for a view without id; commands: screen, tap ID, type ID TEXT, pick ID N, item ID N, long ID N, menu ID, nav ID, button positive|negative|neutral, date DD/MM/YYYY, back, wait, quit";
+        private const string Usage = "IDs: resource id names, ID#N for the N-th on screen, a class name (EditText) for a view without id; commands: screen, tap ID, type ID TEXT, pick ID N, item ID N, long ID N, menu ID, nav ID, button positive|negative|neutral, date DD/MM/YYYY, network on|off, back, wait, quit";
 
         /// <summary>
         /// The argument is the phone's data folder: HOME, so the database (HOME/Documents) and the
@@ -72,6 +72,9 @@ namespace AndroidStub
                         break;
                     case "date":
                         Run(() => device.Date(Arg(1)));
+                        break;
+                    case "network":
+                        Run(() => device.Network(Arg(1) == "on" || (Arg(1) == "off" ? false : throw new ArgumentException(Usage))));
                         break;
                     case "back":
                         Run(() => device.Back());

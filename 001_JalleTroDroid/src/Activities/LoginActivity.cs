@@ -1,10 +1,13 @@
 using System.Linq;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
+using Android.Net;
 using Android.OS;
 using Android.Support.Design.Widget;
 using Android.Views;
 using Android.Widget;
+using JalleTro.Droid.Receivers;
 using JalleTro.Library.Enum;
 using JalleTro.Library.Repositories;
 
@@ -12,8 +15,9 @@ namespace JalleTro.Droid.Activities
 {
     /// <summary>
     /// The app's start: asks for user, password and insurer server, and opens the main screen
-    /// once the server accepts the login. The server settings are reachable from here, since
-    /// nobody can log in before the server address is known.
+    /// once the server accepts the login. With no network, the last user to log in gets in again with
+    /// the same password and the token kept then. The server settings are reachable from here,
+    /// since nobody can log in before the server address is known.
     /// </summary>
     [Activity(Label = "Auditoria Concorrente", MainLauncher = true, WindowSoftInputMode = SoftInput.AdjustResize | SoftInput.StateHidden,
         ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize)]
@@ -25,6 +29,8 @@ namespace JalleTro.Droid.Activities
         private Spinner _spinnerOperadora;
         private Button _btnEntrar;
         private ProgressBar _progressBar;
+        private NetworkReceiver _networkReceiver;
+        private bool _conectado;
 
         internal override int LayoutId
         {
@@ -58,6 +64,19 @@ namespace JalleTro.Droid.Activities
             FindViewById<Button>(Resource.Id.btn_configuracoes).Click += (sender, e) => StartActivity(typeof(ConfigActivity));
         }
 
+        protected override void OnResume()
+        {
+            base.OnResume();
+            _networkReceiver = new NetworkReceiver(conectado => _conectado = conectado);
+            RegisterReceiver(_networkReceiver, new IntentFilter(ConnectivityManager.ConnectivityAction));
+        }
+
+        protected override void OnPause()
+        {
+            UnregisterReceiver(_networkReceiver);
+            base.OnPause();
+        }
+
         private async void Entrar()
         {
             var usuario = _textUsuario.Text;
@@ -70,6 +89,20 @@ namespace JalleTro.Droid.Activities
             if (string.IsNullOrEmpty(senha))
             {
                 _textSenha.Error = "Senha deve ser informada";
+                return;
+            }
+
+            if (!_conectado)
+            {
+                if (usuario != App.Instance.UltimoLogin || JalleTro.Droid._Util.SecurityHelper.GerarHash(senha) != App.Instance.UltimaSenha)
+                {
+                    Snackbar.Make(_layout, "Sem conexão: entre com o usuário e a senha do último login", Snackbar.LengthLong).Show();
+                    return;
+                }
+                App.Instance.Token = App.Instance.UltimoToken;
+                App.Instance.UsuarioId = App.Instance.UltimoUsuarioId;
+                StartActivity(typeof(MainActivity));
+                Finish();
                 return;
             }
 

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace JalleTro.Tests.Droid
 {
-    // Jobs 1-5, 7 and 16-20: login, the drawer's screens and logout, on the device against the audit server's seed.
+    // Jobs 1-5, 7 and 16-20: login (online and without network), the drawer's screens and logout, on the device against the audit server's seed.
     public class AppStartTests : IDisposable
     {
         private readonly ServerFixture _server;
@@ -55,6 +55,27 @@ namespace JalleTro.Tests.Droid
             Assert.IsType<LoginActivity>(_device.Top);
             Assert.Contains("Usuário e/ou Senha incorretos", _device.Messages);
             Assert.Equal(0, App.Instance.UsuarioId);
+        }
+
+        [Fact]
+        public void Login_WithoutNetwork_TakesTheLastUserWithTheSamePassword()
+        {
+            Entrar();
+            var token = App.Instance.Token;
+            _device.Menu("ActionGps");
+            _device.Network(false);
+
+            _device.Type("text_usuario", "auditor");
+            _device.Type("text_senha", "errada");
+            _device.Tap("btn_entrar");
+            Assert.IsType<LoginActivity>(_device.Top);
+            Assert.Contains("Sem conexão", _device.Messages);
+
+            _device.Type("text_senha", "auditor123");
+            _device.Tap("btn_entrar");
+            Assert.IsType<MainActivity>(_device.Top);
+            Assert.Equal(token, App.Instance.Token);
+            Assert.Equal(App.Instance.UltimoUsuarioId, App.Instance.UsuarioId);
         }
 
         [Fact]

@@ -107,6 +107,10 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnDestroy()
+        {
+        }
+
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
         }
@@ -225,6 +229,8 @@ namespace Android.App
                 Dispatch(State);
                 if (State == 3)
                     OnPause();
+                if (State == 0)
+                    OnDestroy();
             }
         }
     }

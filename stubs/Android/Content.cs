@@ -119,7 +119,8 @@ namespace Android.Content
     public enum ActivityFlags
     {
         NewTask = 0x10000000,
-        ClearTop = 0x4000000
+        ClearTop = 0x4000000,
+        GrantReadUriPermission = 0x1
     }
 
     public class Intent : Java.Lang.Object, OS.IParcelable

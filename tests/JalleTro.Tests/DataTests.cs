@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using JalleTro.Library.Entities;
+using JalleTro.Library.Enum;
 using JalleTro.Library.Repositories;
 using Xunit;
 
@@ -52,6 +53,14 @@ namespace JalleTro.Tests
                 Assert.Equal("Maria", prorrogacao.Internacao.Beneficiario.Nome);
                 Assert.Equal("Hospital", prorrogacao.Prestador.RazaoSocial);
             }
+        }
+
+        [Fact]
+        public void ServidorOperadorasListsEachServerOnce()
+        {
+            var operadoras = ServidorURL.Operadoras;
+            Assert.Equal(operadoras.Count, operadoras.Select(x => x.Value).Distinct().Count());
+            Assert.DoesNotContain(operadoras, x => x.Label == ServidorURL.Nenhum.Label);
         }
 
         [Fact]

@@ -105,7 +105,15 @@ namespace JalleTro.Tests
                 // Paged lists end on []: each value arrives once, and the inactive ITEM is left out.
                 Assert.Equal(3, unitOfWork.TabelaRepo.Get(x => x.NomeReferencia == "TIPO_ACOMODACAO").Single().Valores.Count);
                 Assert.Equal(3, unitOfWork.TabelaRepo.Get(x => x.NomeReferencia == "ITEM").Single().Valores.Count);
+
+                // The next sync asks for what changed since a stamp older than the server's data: each value comes again and replaces its row.
+                unitOfWork.SyncHistoryRepo.Add(new SyncHistory { UsuarioId = sync.UsuarioId, Date = DateTime.Now.AddHours(-1) });
+                unitOfWork.SaveChanges();
             }
+            await sync.Sync();
+            Assert.False(sync.HasError, string.Join("\n", _messages.Select(x => x.Message)));
+            using (var unitOfWork = new UnitOfWork())
+                Assert.Equal(3, unitOfWork.TabelaRepo.Get(x => x.NomeReferencia == "TIPO_ACOMODACAO").Single().Valores.Count);
         }
 
         [Fact]

@@ -116,6 +116,12 @@ namespace JalleTro.Droid.Activities
             FinishActivity(() => base.OnBackPressed());
         }
 
+        protected override void OnDestroy()
+        {
+            _unitOfWork.Dispose();
+            base.OnDestroy();
+        }
+
         private void SaveDoc()
         {
             bool temErro = false;

@@ -111,7 +111,7 @@ namespace JalleTro.Droid.Activities
 
             // The finish action is offered only while the local status is Aberto; a document
             // already finished locally opens without it.
-            if (_documento.InternalStatus == (int)DocumentoStatus.EmAndamento)
+            if (_documento?.InternalStatus == (int)DocumentoStatus.EmAndamento)
                 MenuInflater.Inflate(Resource.Menu.menu_ok, menu);
 
             return base.OnCreateOptionsMenu(menu);

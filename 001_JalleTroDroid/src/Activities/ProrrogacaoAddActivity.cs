@@ -132,6 +132,12 @@ namespace JalleTro.Droid.Activities
             FinishActivity(() => base.OnBackPressed());
         }
 
+        protected override void OnDestroy()
+        {
+            _unitOfWork.Dispose();
+            base.OnDestroy();
+        }
+
         private void SaveProrrogacao()
         {
             // All checks run before returning, so each empty field is marked at once.

@@ -2,7 +2,7 @@
  * Feeds a RecyclerView from a list that an IFilter may narrow, and tracks multi-selection.
  * LoadList stores the source in OriginalList and the shown result in List. Binding, clicks and
  * selection all index into List, while Insert, Update, Clear and RemoveSelected change
- * OriginalList. Holders are built by reflection from THolder and report clicks by position, which
+ * OriginalList (Clear and RemoveSelected then refilter List). Holders are built by reflection from THolder and report clicks by position, which
  * the adapter turns into the item at that position in List.
  */
 using Android.Support.V7.Widget;
@@ -107,7 +107,8 @@ namespace JalleTro.Droid.Adapters
         public void Clear()
         {
             OriginalList.Clear();
-            NotifyDataSetChanged();
+            _selectedItens.Clear();
+            ApplyFilter();
         }
 
         public void ApplyFilter()
@@ -144,14 +145,15 @@ namespace JalleTro.Droid.Adapters
         public void RemoveSelected(Func<IEnumerable<TList>, bool> callback = null)
         {
             // Copied to a list first, so OriginalList can be changed during the loop; the callback
-            // sees these items, and removal happens only if it returns true.
+            // sees these items, and removal happens unless it returns false.
             var selectedList = GetSelected().ToList();
-            if (callback.Invoke(selectedList))
+            if (callback?.Invoke(selectedList) ?? true)
             {
                 // List.Remove drops the first element equal to each selected item.
                 foreach (var item in selectedList)
                     OriginalList.Remove(item);
 
+                ApplyFilter();
                 ClearSelected();
             }
         }

@@ -22,7 +22,7 @@ namespace JalleTro.Droid.Adapters
     {
         private readonly List<T> _fragments;
 
-        public TabsFragmentPagerAdapter(FragmentManager manager, List<T> fragments) : base(manager)
+        public TabsFragmentPagerAdapter(Android.Support.V4.App.FragmentManager manager, List<T> fragments) : base(manager)
         {
             _fragments = fragments;
         }
@@ -36,7 +36,7 @@ namespace JalleTro.Droid.Adapters
             }
         }
 
-        public override Fragment GetItem(int position)
+        public override Android.Support.V4.App.Fragment GetItem(int position)
         {
             return FindByPosition(position);
         }

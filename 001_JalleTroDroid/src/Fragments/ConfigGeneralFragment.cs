@@ -145,6 +145,8 @@ namespace JalleTro.Droid.Fragments
 
                 var intent = new Android.Content.Intent(Intent.ActionSend);
                 intent.SetType("application/x-sqlite3");
+                // The receiving app may read the content URI only with this grant.
+                intent.SetFlags(ActivityFlags.GrantReadUriPermission);
                 intent.PutExtra(Intent.ExtraStream, uri);
                 intent.PutExtra(Intent.ExtraText, "Dump Auditoria Concorrente");
                 intent.PutExtra(Intent.ExtraSubject, "Dump da Base Auditoria Concorrente");

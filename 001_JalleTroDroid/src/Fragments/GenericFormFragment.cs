@@ -94,7 +94,7 @@ namespace JalleTro.Droid.Fragments
                 HasGrouper = false,
                 TotalizerId = 0,
                 HasTotalizer = false
-            })).OrderBy(x => x.Position));
+            }))).OrderBy(x => x.Position);
 
             // Shared row counter for every cloning grouper in the section. Each one continues from
             // where the last one stopped, so the row indexes written into tags stay distinct
@@ -183,8 +183,8 @@ namespace JalleTro.Droid.Fragments
                                             element.Tag += $"::INDEX::{current}";
                                         }
 
-                                        // funciona apenas para agrupamentos que nao sao o primeiro
-                                        if (current > key)
+                                        // funciona apenas para agrupamentos que nao sao o primeiro, num documento nao finalizado
+                                        if (current > key && !_finalizado)
                                         {
                                             var removeGrouper = grouperLineLayout.FindViewById<ImageButton>(Resource.Id.btn_remove_grouper);
                                             removeGrouper.Visibility = ViewStates.Visible;
@@ -577,8 +577,8 @@ namespace JalleTro.Droid.Fragments
             using (UnitOfWork uow = new UnitOfWork())
             {
                 // esta sendo utilizado o Tag como referencia da Variavel
-                // na avaliacao do calculo do totalizador recupera todos os index
-                var auditoriaDado = uow.AuditoriaDadoRepo.Get(x => x.DocumentoId == _documentoId && x.Variavel.ToUpper().StartsWith(tag.ToUpper()));
+                // na avaliacao do calculo do totalizador recupera todos os index (as linhas de cada Agrupador)
+                var auditoriaDado = uow.AuditoriaDadoRepo.Get(x => x.DocumentoId == _documentoId && x.Variavel.ToUpper() == tag.ToUpper());
                 decimal sum = auditoriaDado.Sum(x =>
                 {
                     decimal.TryParse(x.Valor, out var result);
@@ -648,7 +648,7 @@ namespace JalleTro.Droid.Fragments
                     var obj = _internacao as object;
                     for(int i = 1, n = split.Length; i < n; i++)
                     {
-                        var property = obj.GetType().GetPropertyIgnoreCase(split[i]);
+                        var property = obj?.GetType().GetPropertyIgnoreCase(split[i]);
 
                         if (property != null)
                         {

@@ -384,9 +384,11 @@ namespace JalleTro.Droid.Fragments
                     await repo.SyncInternacao(operadora.NumeroAns, textNumeroGuia.Text);
                     Activity.RunOnUiThread(() =>
                     {
-                        // After the sync the dialog closes and only the first tab is reloaded.
+                        // After the sync the dialog closes and every tab on screen is reloaded, so
+                        // the stay shows in the tab of its status.
                         dialog.Dismiss();
-                        _fragments.FirstOrDefault()?.LoadItens();
+                        foreach (var fragment in _fragments.Where(x => x.View != null))
+                            fragment.LoadItens();
                     });
                 });
             };

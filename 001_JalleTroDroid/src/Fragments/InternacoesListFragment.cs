@@ -217,11 +217,13 @@ namespace JalleTro.Droid.Fragments
             {
                 try
                 {
-                    // task.Result is read inside the UI-thread action, so a failed query surfaces
-                    // there rather than on the background continuation.
+                    // A failed query leaves the list as it was and is shown in a Toast.
                     Activity.RunOnUiThread(() =>
                     {
-                        _adapter.LoadList(task.Result);
+                        if (task.IsFaulted)
+                            Toast.MakeText(Activity, task.Exception.GetBaseException().Message, ToastLength.Long).Show();
+                        else
+                            _adapter.LoadList(task.Result);
                         _progressBar.Visibility = ViewStates.Gone;
                     });
                 }

@@ -79,10 +79,11 @@ namespace JalleTro.Droid.Fragments
             };
             // Both events are raised from the sync's background task, so each handler hops to the
             // UI thread before touching views. After each message, the list scrolls back to
-            // position 0.
+            // position 0. The activity is kept, since the sync goes on if the user leaves the screen.
+            var activity = Activity;
             _syncRepository.Messages += (object sender, LogResult message) =>
             {
-                Activity.RunOnUiThread(() =>
+                activity.RunOnUiThread(() =>
                 {
                     _adapter.Insert(message);
                     Logger.Info(message.Message);
@@ -91,7 +92,7 @@ namespace JalleTro.Droid.Fragments
             };
             _syncRepository.Percent += (object sender, int percent) =>
             {
-                Activity.RunOnUiThread(() =>
+                activity.RunOnUiThread(() =>
                 {
                     _progress.Progress = percent;
                 });
@@ -162,13 +163,21 @@ namespace JalleTro.Droid.Fragments
                         .Show();
             }
 
-            // The continuation runs whether Sync completed or threw, and never reads the task's
-            // result, so the last-sync date is stamped in both cases. HasError is what reports
-            // failure to the host.
+            // The continuation runs whether Sync completed or threw; a sync that threw is reported as
+            // an error and leaves the last-sync date as it was. HasError is what reports failure to
+            // the host, which is told even if the user has left this screen meanwhile.
+            var activity = Activity;
             Task.Run(() => _syncRepository.Sync()).ContinueWith(task =>
             {
                 try
                 {
+                    if (task.IsFaulted)
+                    {
+                        _syncRepository.HasError = true;
+                        activity.RunOnUiThread(() => _adapter.Insert(new LogResult { Message = task.Exception.GetBaseException().Message, LogType = Library.Enum.LogType.Error }));
+                        return;
+                    }
+
                     using (UnitOfWork unitOfWork = new UnitOfWork())
                     {
                         SyncHistory lastSync = unitOfWork.SyncHistoryRepo.GetById(x => x.UsuarioId == App.Instance.UsuarioId);
@@ -184,7 +193,7 @@ namespace JalleTro.Droid.Fragments
                         // a date that has been stored.
                         unitOfWork.SaveChanges();
 
-                        Activity.RunOnUiThread(() =>
+                        activity.RunOnUiThread(() =>
                         {
                             _textLastSync.Text = lastSync.Date.ToString("dd/MM/yyyy HH:mm:ss");
 
@@ -199,7 +208,7 @@ namespace JalleTro.Droid.Fragments
                 {
                     // Running this in finally re-enables the button and hides the progress bar
                     // even if saving the history throws.
-                    Activity.RunOnUiThread(() =>
+                    activity.RunOnUiThread(() =>
                     {
                         _btnSync.Enabled = true;
                         _progress.Visibility = ViewStates.Invisible;

@@ -1,9 +1,10 @@
 using System;
 using Microsoft.EntityFrameworkCore;
-using JalleTro.Library.Entities;
 
 namespace JalleTro.Library.Data
 {
+    using JalleTro.Library.Entities;
+
     public class QRContext : DbContext
     {        
         public virtual DbSet<Internacao> Internacoes { get; set; }

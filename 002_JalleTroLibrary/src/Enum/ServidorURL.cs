@@ -55,8 +55,6 @@ namespace JalleTro.Library.Enum
 					Desenvolvimento
 				};
 
-				servidores.AddRange(ProdOperadoras);
-
 				return servidores;
 			}
 		}

@@ -551,6 +551,11 @@ namespace JalleTro.Library.Repositories
                                 {
                                     Logger.Error(e.StackTrace);
                                     HasError = true;
+                                    Messages?.Invoke(this, new LogResult
+                                    {
+                                        Message = $"Erro na sincronização dos documentos em andamento da guia {internacao.NumeroGuia}: " + e.Message,
+                                        LogType = LogType.Error
+                                    });
                                 }
                             }
                         }
@@ -772,7 +777,7 @@ namespace JalleTro.Library.Repositories
                     config.AddParam("{dtAtualizacao}", _lastSync.Value.TotalMilliseconds());
                 }
 
-                var unitOfWork = new UnitOfWork();
+                using var unitOfWork = new UnitOfWork();
 
                 try
                 {
@@ -1509,6 +1514,9 @@ namespace JalleTro.Library.Repositories
                                             using (var unitOfWork = new UnitOfWork())
                                             {
                                                 unitOfWork.BulkInsert = true;
+                                                // A value changed since the last sync replaces the row of its RemoteId.
+                                                var idsAtivos = dadosTabela.Where(x => x.Ativo).Select(x => x.Id).ToList();
+                                                unitOfWork.TabelaValorRepo.DeleteRange(unitOfWork.TabelaValorRepo.Get(x => x.TabelaId == tabelaId && idsAtivos.Contains(x.RemoteId)));
                                                 foreach (var valor in dadosTabela.Where(x => x.Ativo))
                                                 {
                                                     unitOfWork.TabelaValorRepo.Add(new TabelaValor()

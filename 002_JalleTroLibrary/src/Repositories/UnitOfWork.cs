@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using JalleTro.Library.Data;
 
@@ -50,9 +51,9 @@ namespace JalleTro.Library.Repositories
         public InternacaoProrrogacaoRepository InternacaoProrrogacaoRepository { get { return _internacaoProrrogacaoRepo ?? (_internacaoProrrogacaoRepo = new InternacaoProrrogacaoRepository(_context)); } }
         public ProcedimentoProrrogacaoRepository ProcedimentoProrrogacaoRepository { get { return _procedimentoProrrogacaoRepository ?? (_procedimentoProrrogacaoRepository = new ProcedimentoProrrogacaoRepository(_context)); } }
 
-        public async void MigrateDatabase()
+        public void MigrateDatabase()
         {
-            await _context.Database.MigrateAsync();
+            _context.Database.Migrate();
         }
 
         public void SaveChanges()
@@ -60,7 +61,7 @@ namespace JalleTro.Library.Repositories
             _context.SaveChanges();
         }
 
-        public async void SaveChangesAsync()
+        public async Task SaveChangesAsync()
         {
             await _context.SaveChangesAsync();
         }

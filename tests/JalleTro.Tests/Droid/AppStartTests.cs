@@ -122,6 +122,13 @@ namespace JalleTro.Tests.Droid
             Assert.DoesNotContain("Não Sincronizado", screen);
             Assert.Contains("tvComunicado TextView \"Novos formulários de auditoria disponíveis.\"", screen);
             Assert.Contains("tvDataComunicado TextView \"30/04/2024\"", screen);
+
+            // Leaving the screen while a sync runs: it still ends and reports.
+            _device.Nav("nav_sincronizacao");
+            var btnSync = _device.Find<Android.Widget.Button>("btnSync");
+            Looper.Main.Invoke(() => btnSync.CallOnClick());
+            _device.Nav("nav_home");
+            Assert.Contains("Sincronização concluída", _device.Screen());
         }
 
         [Fact]

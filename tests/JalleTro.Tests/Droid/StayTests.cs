@@ -244,7 +244,7 @@ namespace JalleTro.Tests.Droid
         {
             var documentoId = Documento("{'sections':[{'title':'Conta','position':0," +
                 "'totalizers':[{'id':7,'title':'Subtotal','position':3,'tag':'SUBTOTAL'},{'id':8,'title':'Liquido','position':4,'tag':'LIQUIDO'}],'elements':[" +
-                "{'id':1,'position':1,'tag':'QTD','elementType':'number'},{'id':2,'position':2,'tag':'PRECO','elementType':'number'}," +
+                "{'id':1,'position':1,'tag':'QTD','elementType':'number'},{'id':2,'position':2,'tag':'PRECO','elementType':'number'},{'id':3,'position':3,'tag':'QTD_EXTRA','elementType':'number'}," +
                 "{'position':1,'tag':'A1','elementType':'auxiliar','totalizerId':7,'fieldDoTotalizador':1}," +
                 "{'position':2,'tag':'O1','elementType':'operator','totalizerId':7,'placeholder':'*'}," +
                 "{'position':3,'tag':'A2','elementType':'auxiliar','totalizerId':7,'fieldDoTotalizador':2}," +
@@ -255,8 +255,10 @@ namespace JalleTro.Tests.Droid
 
             _device.Type("txt_value", "3");
             _device.Type("txt_value#1", "4");
+            _device.Type("txt_value#2", "5");
 
-            Assert.Equal(new Dictionary<string, string> { ["QTD"] = "3", ["PRECO"] = "4", ["SUBTOTAL"] = "12,00", ["LIQUIDO"] = "9,00" },
+            // QTD_EXTRA starts with the operand's tag and stays out of its sum.
+            Assert.Equal(new Dictionary<string, string> { ["QTD"] = "3", ["PRECO"] = "4", ["QTD_EXTRA"] = "5", ["SUBTOTAL"] = "12,00", ["LIQUIDO"] = "9,00" },
                 Valores(x => x.DocumentoId == documentoId));
         }
 
@@ -281,6 +283,29 @@ namespace JalleTro.Tests.Droid
             Assert.Contains("txt_value EditText \"c\"", screen);
             Assert.Single(screen.Split('\n'), x => x.Contains("btn_remove_grouper"));
             Assert.Equal(new Dictionary<string, string> { ["ITEM::1"] = "a", ["ITEM::3"] = "c" }, Valores(x => x.DocumentoId == documentoId));
+
+            // A finalized document keeps its lines.
+            using (var unitOfWork = new UnitOfWork())
+            {
+                unitOfWork.DocumentoRepo.GetById(x => x.DocumentoId == documentoId).InternalStatus = 2;
+                unitOfWork.SaveChanges();
+            }
+            _device.Back();
+            _device.Start<InternacaoDocsEditActivity>(i => i.PutExtra("DocumentoId", documentoId));
+            Assert.DoesNotContain("btn_remove_grouper", _device.Screen());
+        }
+
+        [Fact]
+        public void Section_PlacesAGrouperByItsPosition_AndLeavesAReferenceThroughAnUnloadedObjectEmpty()
+        {
+            var documentoId = Documento("{'sections':[{'title':'Itens','position':0,'groupers':[{'id':1,'title':'Itens','position':2}]," +
+                "'elements':[{'id':1,'position':1,'tag':'OBS','elementType':'text'},{'id':2,'position':1,'tag':'ITEM','elementType':'text','grouperId':1}," +
+                "{'id':3,'position':3,'tag':'AUDITOR','elementType':'text','value':'[internacao.usuario.nome]'}]}]}");
+            _device.Start<InternacaoDocsEditActivity>(i => i.PutExtra("DocumentoId", documentoId));
+
+            _device.Type("txt_value", "primeiro");
+
+            Assert.Equal(new Dictionary<string, string> { ["OBS"] = "primeiro" }, Valores(x => x.DocumentoId == documentoId));
         }
 
         // Logs in on the login screen, then downloads the seed as the sync screen does.

@@ -2,8 +2,9 @@
  * Feeds a RecyclerView from a list that an IFilter may narrow, and tracks multi-selection.
  * LoadList stores the source in OriginalList and the shown result in List. Binding, clicks and
  * selection all index into List, while Insert, Update, Clear and RemoveSelected change
- * OriginalList (Clear and RemoveSelected then refilter List). Holders are built by reflection from THolder and report clicks by position, which
- * the adapter turns into the item at that position in List.
+ * OriginalList. Holders are built by reflection from THolder and report clicks by position, which
+ * the adapter turns into the item at that position in List. Clear and RemoveSelected refilter List
+ * after changing OriginalList.
  */
 using Android.Support.V7.Widget;
 using Android.Views;

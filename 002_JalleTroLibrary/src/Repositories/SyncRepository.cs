@@ -340,7 +340,7 @@ namespace JalleTro.Library.Repositories
                 using (var unitOfWork = new UnitOfWork())
                 {
                     var internacoes =
-                        await unitOfWork.InternacaoRepo.GetAsync(x => x.UsuarioId == UsuarioId && x.Status != 4);
+                        await unitOfWork.InternacaoRepo.GetAsync(x => x.UsuarioId == UsuarioId && x.Status != (int)InternacaoStatus.Enviado);
                     if (internacoes.Any())
                     {
                         Messages?.Invoke(this, new LogResult
@@ -353,7 +353,7 @@ namespace JalleTro.Library.Repositories
                             config.EndPoint = "internacoes/{idInternacao}/documentos";
                             config.AddParam("{idInternacao}", internacao.RemoteId);
                             var docs = await unitOfWork.DocumentoRepo.GetAsync(x =>
-                                x.InternacaoId == internacao.InternacaoId && x.InternalStatus == 2);
+                                x.InternacaoId == internacao.InternacaoId && x.InternalStatus == (int)DocumentoStatus.Finalizado);
                             if (docs.Any())
                             {
                                 foreach (var doc in docs)
@@ -401,7 +401,7 @@ namespace JalleTro.Library.Repositories
                                             await new WebRequestHelper(config).Post<DocDTO>(docDto);
                                         if (resultDoc != null)
                                         {
-                                            doc.InternalStatus = 3;
+                                            doc.InternalStatus = (int)DocumentoStatus.Enviado;
                                             doc.RemoteId = resultDoc.Id;
                                             Logger.Info($"Guia {internacao.RemoteId} - Documento {doc.RemoteId} {doc.InternalStatus}");
                                         }
@@ -453,7 +453,7 @@ namespace JalleTro.Library.Repositories
                 using (var unitOfWork = new UnitOfWork())
                 {
                     var internacoes =
-                        await unitOfWork.InternacaoRepo.GetAsync(x => x.UsuarioId == UsuarioId && x.Status != 4);
+                        await unitOfWork.InternacaoRepo.GetAsync(x => x.UsuarioId == UsuarioId && x.Status != (int)InternacaoStatus.Enviado);
                     if (internacoes.Any())
                     {
                         Messages?.Invoke(this, new LogResult
@@ -482,7 +482,7 @@ namespace JalleTro.Library.Repositories
                                                 {
                                                     RemoteId = doc.Id,
                                                     Data = doc.DataSincronizacao.Value,
-                                                    InternalStatus = 1,
+                                                    InternalStatus = (int)DocumentoStatus.EmAndamento,
                                                     ModeloId = modelo.ModeloId,
                                                     InternacaoId = internacao.InternacaoId
                                                 };
@@ -492,8 +492,8 @@ namespace JalleTro.Library.Repositories
                                                 var layout = LayoutManager.FromJson(docLocal.Modelo.Json);
                                                 foreach (var section in layout.Sections)
                                                 {
-                                                    var elementsRadioAndCheckbox = section.Elements.ToList();
-                                                    foreach (var element in elementsRadioAndCheckbox)
+                                                    var elements = section.Elements.ToList();
+                                                    foreach (var element in elements)
                                                     {
                                                         if (element.TotalizerId != null && element.ElementType == "auxiliar")
                                                         {
@@ -541,9 +541,9 @@ namespace JalleTro.Library.Repositories
                                         }
                                     }
 
-                                    if (internacao.Status == 0)
+                                    if (internacao.Status == (int)InternacaoStatus.EmAberto)
                                     {
-                                        internacao.Status = 1;
+                                        internacao.Status = (int)InternacaoStatus.EmAndamento;
                                         unitOfWork.SaveChanges();
                                     }
                                 }
@@ -673,7 +673,7 @@ namespace JalleTro.Library.Repositories
             {
                 using (var unitOfWork = new UnitOfWork())
                 {
-                    var internacoes = await unitOfWork.InternacaoRepo.GetAsync(x => x.Status == 2 && x.UsuarioId == UsuarioId);
+                    var internacoes = await unitOfWork.InternacaoRepo.GetAsync(x => x.Status == (int)InternacaoStatus.Finalizado && x.UsuarioId == UsuarioId);
                     if (internacoes.Any())
                     {
                         Messages?.Invoke(this, new LogResult
@@ -699,7 +699,7 @@ namespace JalleTro.Library.Repositories
                                 });
 
                                 await new WebRequestHelper(config).Put(doc);
-                                internacao.Status = 4;
+                                internacao.Status = (int)InternacaoStatus.Enviado;
                                 Logger.Info($"Alta: {internacao.RemoteId} - {internacao.DataAlta}");
                             }
                             catch (Exception e)
@@ -739,10 +739,10 @@ namespace JalleTro.Library.Repositories
                                 var internacao =
                                     unitOfWork.InternacaoRepo.GetById(x =>
                                         x.RemoteId == alta.GuiaId && x.UsuarioId == UsuarioId);
-                                if (internacao != null && internacao.Status != 4)
+                                if (internacao != null && internacao.Status != (int)InternacaoStatus.Enviado)
                                 {
                                     internacao.DataAlta = alta.DataFimInternacao;
-                                    internacao.Status = 4;
+                                    internacao.Status = (int)InternacaoStatus.Enviado;
                                     unitOfWork.SaveChanges();
                                 }
                             }
@@ -777,15 +777,12 @@ namespace JalleTro.Library.Repositories
                     config.AddParam("{dtAtualizacao}", _lastSync.Value.TotalMilliseconds());
                 }
 
-                using var unitOfWork = new UnitOfWork();
-
                 try
                 {
                     Messages?.Invoke(this, new LogResult
                     {
                         Message = "Buscando censo"
                     });
-                    var internacoesLocal = unitOfWork.InternacaoRepo.GetAsync();
 
                     int pagina = 1;
 
@@ -874,7 +871,7 @@ namespace JalleTro.Library.Repositories
                             internacao = new Internacao
                             {
                                 RemoteId = dto.Id,
-                                Status = 0,
+                                Status = (int)InternacaoStatus.EmAberto,
                                 UsuarioId = UsuarioId
                             };
                         }
@@ -1237,7 +1234,6 @@ namespace JalleTro.Library.Repositories
                                         Ativo = dto.Ativo
                                     };
 
-                                    novo.DescricaoComunicado = dto.DescricaoComunicado;
                                     unitOfWork.ComunicadoRepo.Add(novo);
                                     unitOfWork.SaveChanges();
                                 }
@@ -1630,7 +1626,7 @@ namespace JalleTro.Library.Repositories
                     {
                         config.AddParam("{numeroCarteira}", beneficiario.NumeroCarteira);
 
-                        List<HistoricoGuiasBeneficiarioDTO> historicoGuiasGto = null;
+                        List<HistoricoGuiasBeneficiarioDTO> historicoGuiasDto = null;
                         var pagina = 1;
                         var benId = beneficiario.BeneficiarioId;
                         do
@@ -1639,14 +1635,14 @@ namespace JalleTro.Library.Repositories
 
                             try
                             {
-                                historicoGuiasGto = await new WebRequestHelper(config).Get<List<HistoricoGuiasBeneficiarioDTO>>();
-                                if(historicoGuiasGto.Any())
+                                historicoGuiasDto = await new WebRequestHelper(config).Get<List<HistoricoGuiasBeneficiarioDTO>>();
+                                if(historicoGuiasDto.Any())
                                 {
                                     UnitOfWork.BulkOperation(unitOfWork =>
                                     {
                                         var historicos = unitOfWork.HistoricoBeneficiarioRepo.Get(x => x.BeneficiarioId == benId);
 
-                                        foreach (var historicoDto in historicoGuiasGto)
+                                        foreach (var historicoDto in historicoGuiasDto)
                                         {
                                             if (!string.IsNullOrWhiteSpace(historicoDto.NumeroGuia) || !string.IsNullOrWhiteSpace(historicoDto.Senha) || !string.IsNullOrWhiteSpace(historicoDto.Situacao))
                                             {
@@ -1692,7 +1688,7 @@ namespace JalleTro.Library.Repositories
                                 });
                             }
                             pagina++;
-                        } while (historicoGuiasGto?.Any() == true);
+                        } while (historicoGuiasDto?.Any() == true);
 
                         totalPercent += percentIncrement;
                         if(_percent != (int)totalPercent)

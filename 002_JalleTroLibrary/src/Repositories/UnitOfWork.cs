@@ -78,11 +78,11 @@ namespace JalleTro.Library.Repositories
 
         public void Dispose()
         {
-            Clear(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
-        private void Clear(bool disposing)
+        private void Dispose(bool disposing)
         {
             if (!_disposed)
             {
@@ -96,7 +96,7 @@ namespace JalleTro.Library.Repositories
 
         ~UnitOfWork()
         {
-            Clear(false);
+            Dispose(false);
         }
     }
 }

@@ -7,6 +7,7 @@ using Android.Views;
 using Android.Widget;
 using JalleTro.Droid.Widget;
 using JalleTro.Library.Entities;
+using JalleTro.Library.Enum;
 using JalleTro.Library.Repositories;
 using System;
 using System.Linq;
@@ -162,7 +163,7 @@ namespace JalleTro.Droid.Activities
                 {
                     //Atributos
                     Data = _textDataDocumento.SelectedDate.Value,
-                    InternalStatus = 1,
+                    InternalStatus = (int)DocumentoStatus.EmAndamento,
 
                     //Relacionamentos
                     ModeloId = modelo.ModeloId,

@@ -109,7 +109,7 @@ namespace JalleTro.Droid.Activities
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
 
-            // The finish action is offered only while the local status is Aberto; a document
+            // The finish action is offered only while the local status is EmAndamento; a document
             // already finished locally opens without it.
             if (_documento?.InternalStatus == (int)DocumentoStatus.EmAndamento)
                 MenuInflater.Inflate(Resource.Menu.menu_ok, menu);
@@ -124,7 +124,7 @@ namespace JalleTro.Droid.Activities
             if (item.ItemId == Resource.Id.action_ok)
             {
                 // Neutral cancels; Negative still closes the document locally but marks the remote
-                // status Aberto so another auditor can complete it; Positive marks it Finalizado
+                // status EmAndamento so another auditor can complete it; Positive marks it Finalizado
                 // on both sides.
                 new AlertDialog.Builder(this)
                     .SetMessage("O formulário foi finalizado?")
@@ -218,7 +218,7 @@ namespace JalleTro.Droid.Activities
                 var internacao = unitOfWork.InternacaoRepo
                     .GetById(x => x.InternacaoId == documento.InternacaoId);
 
-                // Only a Pendente stay moves forward; a missing stay or any other status is left
+                // Only an EmAberto stay moves forward; a missing stay or any other status is left
                 // unchanged.
                 if(internacao?.Status == (int)InternacaoStatus.EmAberto)
                     internacao.Status = (int)InternacaoStatus.EmAndamento;

@@ -19,6 +19,7 @@ using JalleTro.Droid.Extensions;
 using JalleTro.Droid.Filters;
 using JalleTro.Droid.Widget;
 using JalleTro.Library.Entities;
+using JalleTro.Library.Enum;
 using JalleTro.Library.Repositories;
 
 namespace JalleTro.Droid.Fragments
@@ -50,9 +51,9 @@ namespace JalleTro.Droid.Fragments
             _filter = new InternacaoFilter();
             _fragments = new List<InternacoesListFragment>
             {
-                new InternacoesListFragment(1, "Em Aberto", e => e.Status == 0),
-                new InternacoesListFragment(2, "Em Andamento", e => e.Status == 1),
-                new InternacoesListFragment(3, "Finalizado", e => e.Status == 2 || (e.Status == 4 && e.DataAlta != null))
+                new InternacoesListFragment(1, "Em Aberto", e => e.Status == (int)InternacaoStatus.EmAberto),
+                new InternacoesListFragment(2, "Em Andamento", e => e.Status == (int)InternacaoStatus.EmAndamento),
+                new InternacoesListFragment(3, "Finalizado", e => e.Status == (int)InternacaoStatus.Finalizado || (e.Status == (int)InternacaoStatus.Enviado && e.DataAlta != null))
             };
         }
 
@@ -184,7 +185,7 @@ namespace JalleTro.Droid.Fragments
 
             if (item.ItemId == Resource.Id.menu_add)
             {
-                StartActivityForResult(new Intent(Activity, typeof(InternacaoAddActivity)), 1);
+                StartActivityForResult(new Intent(Activity, typeof(InternacaoAddActivity)), AddCode);
                 return true;
             }
                         
@@ -199,9 +200,8 @@ namespace JalleTro.Droid.Fragments
 
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
-            // Only request code 1 (the add screen) with result -1 is handled, which is Android's
-            // RESULT_OK.
-            if (requestCode != 1 || resultCode != -1)
+            // Only the add screen's result with Ok is handled.
+            if (requestCode != AddCode || resultCode != (int)Result.Ok)
                 return;
 
             var internacaoId = data.GetIntExtra("InternacaoId", 0);
@@ -209,12 +209,12 @@ namespace JalleTro.Droid.Fragments
                 return;
 
             // A newly added stay is put into the first tab only, the one whose predicate is Status
-            // == 0.
+            // EmAberto.
             var fragment = _fragments.FirstOrDefault();
             
-            using (var repo = new UnitOfWork())
+            using (var unitOfWork = new UnitOfWork())
             {
-                var internacao = repo.InternacaoRepo.GetById(x => x.InternacaoId == internacaoId);
+                var internacao = unitOfWork.InternacaoRepo.GetById(x => x.InternacaoId == internacaoId);
                 if (internacao == null)
                     return;
 
@@ -314,9 +314,9 @@ namespace JalleTro.Droid.Fragments
             {
                 ThreadPool.QueueUserWorkItem(async o =>
                 {
-                    using (var repo = new UnitOfWork())
+                    using (var unitOfWork = new UnitOfWork())
                     {
-                        var operadoras = await repo.OperadoraRepo.GetAsync();
+                        var operadoras = await unitOfWork.OperadoraRepo.GetAsync();
                         var adapterOperadora = new ArrayAdapter<Operadora>(Activity, Android.Resource.Layout.SimpleSpinnerItem, operadoras);
                         adapterOperadora.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
                         Activity.RunOnUiThread(() => { spinnerOperadoras.Adapter = adapterOperadora; });

@@ -8,6 +8,7 @@ using Android.Support.V4.Content;
 using Android.Support.V7.Widget;
 using Android.Widget;
 using JalleTro.Library.Entities;
+using JalleTro.Library.Enum;
 
 namespace JalleTro.Droid.ViewHolders
 {
@@ -33,12 +34,12 @@ namespace JalleTro.Droid.ViewHolders
             TextLegendaData.Text = item.Data.ToShortDateString() + " " + item.Data.ToShortTimeString();
             TextLegenda.Text = item.Modelo.Descricao;
 
-            // Status needs InternalStatus 2 or 3: with RemoteStatus 1 it reads Encaminhado, with
-            // RemoteStatus 2 Finalizado; any other pair, such as RemoteStatus 2 with
-            // InternalStatus 1, reads Em Andamento.
-            if ((item.RemoteStatus == 1 && (item.InternalStatus == 2 || item.InternalStatus == 3)))
+            // Status needs InternalStatus Finalizado or Enviado: with RemoteStatus EmAndamento it
+            // reads Encaminhado, with RemoteStatus Finalizado it reads Finalizado; any other pair,
+            // such as RemoteStatus Finalizado with InternalStatus EmAndamento, reads Em Andamento.
+            if (item.RemoteStatus == (int)DocumentoStatus.EmAndamento && (item.InternalStatus == (int)DocumentoStatus.Finalizado || item.InternalStatus == (int)DocumentoStatus.Enviado))
                 TextStatus.Text = "Encaminhado";
-            else if ((item.RemoteStatus == 2 && (item.InternalStatus == 2 || item.InternalStatus == 3)))
+            else if (item.RemoteStatus == (int)DocumentoStatus.Finalizado && (item.InternalStatus == (int)DocumentoStatus.Finalizado || item.InternalStatus == (int)DocumentoStatus.Enviado))
                 TextStatus.Text = "Finalizado";
             else
                 TextStatus.Text = "Em Andamento";

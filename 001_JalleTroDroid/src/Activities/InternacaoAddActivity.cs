@@ -148,44 +148,43 @@ namespace JalleTro.Droid.Activities
         /// </summary>
         public override void OnBackPressed()
         {
-            FinishActivity(new Action(base.OnBackPressed));
+            FinishActivity(base.OnBackPressed);
         }
 
         void SaveInternacao()
         {
-            // Despite its name, this flag is true when at least one field failed; any failure
-            // stops the save.
-            var valid = false;
+            // True when at least one field failed; any failure stops the save.
+            var invalid = false;
 
             if (string.IsNullOrWhiteSpace(_textNumeroGuia.Text))
             {
                 _textNumeroGuia.Error = "Número da guia deve ser informado";
-                valid = true;
+                invalid = true;
             }
 
             if (!_textDataInternacao.SelectedDate.HasValue)
             {
                 _textDataInternacao.Error = $"{Resources.GetString(Resource.String.label_data_internacao)} deve ser informado";
-                valid = true;
+                invalid = true;
             }
 
             // A missing insurer blocks the save but sets no error message, since a spinner has no
             // Error property.
             if (_spinnerOperadoras.SelectedItem == null)
             {
-                valid = true;
+                invalid = true;
             }
 
             if (string.IsNullOrWhiteSpace(_textCarteiraBeneficiario.Text))
             {
                 _textCarteiraBeneficiario.Error = "Número da carteira deve ser informado";
-                valid = true;
+                invalid = true;
             }
 
             if (string.IsNullOrWhiteSpace(_textNomeBeneficiario.Text))
             {
                 _textNomeBeneficiario.Error = "Nome do beneficiário deve ser informado";
-                valid = true;
+                invalid = true;
             }
 
             // The check is on the hidden provider code, but the error is shown on the provider
@@ -193,10 +192,10 @@ namespace JalleTro.Droid.Activities
             if (string.IsNullOrWhiteSpace(_textCodigoPrestador.Text))
             {
                 _textNomePrestador.Error = "Prestador deve ser selecionado";
-                valid = true;
+                invalid = true;
             }
 
-            if (valid) return;
+            if (invalid) return;
 
             _progressBar.Visibility = ViewStates.Visible;
             // Touches are blocked while saving so the form can't be edited or saved twice. The
@@ -284,16 +283,13 @@ namespace JalleTro.Droid.Activities
 
         private void OnOperadoraSelected(object s, AdapterView.ItemSelectedEventArgs e)
         {
-            var spinnerOp = s as Spinner;
-
-
             // When beneficiaries are synced (the parameter is "true"), the card and name fields
             // are not focusable and can only be filled through search. When the parameter is
             // missing, "false" is used, so manual entry is allowed. Any value other than true or
             // false makes bool.Parse throw.
             var manualBeneficiarios = !bool.Parse(_unitOfWork.ParameterRepo.GetById(p => p.Key == "app.beneficiario.sync.enable")?.Value ?? "false");
-            _textCarteiraBeneficiario.Focusable = manualBeneficiarios == true ? true : false;
-            _textNomeBeneficiario.Focusable = manualBeneficiarios == true ? true : false;
+            _textCarteiraBeneficiario.Focusable = manualBeneficiarios;
+            _textNomeBeneficiario.Focusable = manualBeneficiarios;
         }
     }
 }

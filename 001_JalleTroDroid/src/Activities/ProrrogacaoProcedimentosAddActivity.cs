@@ -57,10 +57,10 @@ namespace JalleTro.Droid.Activities
             var buscaPorProcedimentoTabela = FindViewById<SearchField>(Resource.Id.Procedimentoprorrogacaoadd_textBuscasaude);
             buscaPorProcedimentoTabela.FindBy = FindBy.Id;
             buscaPorProcedimentoTabela.TableId = "ITEM";
-            // A picked item puts its ValueId, as text, into the code box and its Value into the
+            // A picked item puts its ValueId into the code box and its Value into the
             // description box.
             buscaPorProcedimentoTabela.SelectItem = (SelectViewModel item) => {
-                _textCodigo.Text = item.ValueId.ToString();
+                _textCodigo.Text = item.ValueId;
                 _textDescription.Text = item.Value;
             };
         }

@@ -88,8 +88,6 @@ namespace JalleTro.Droid.Fragments
             }
 
             btnAtualizarCredenciais = view.FindViewById<Button>(Resource.Id.btnAtualizarCredenciais);
-
-            btnAtualizarCredenciais = view.FindViewById<Button>(Resource.Id.btnAtualizarCredenciais);
             loadingBar = view.FindViewById<ProgressBar>(Resource.Id.progressBar);
 
             btnAtualizarCredenciais.Click += (e, a) =>

@@ -15,6 +15,7 @@ using JalleTro.Droid.ViewModels;
 using JalleTro.Droid.Widget;
 using JalleTro.Library.DTO;
 using JalleTro.Library.Entities;
+using JalleTro.Library.Enum;
 using JalleTro.Library.Extensions;
 using JalleTro.Library.Layout;
 using JalleTro.Library.Repositories;
@@ -56,7 +57,7 @@ namespace JalleTro.Droid.Fragments
             using (UnitOfWork uow = new UnitOfWork())
             {
                 _documento = uow.DocumentoRepo.GetById(x => x.DocumentoId == _documentoId);
-                _finalizado = _documento.InternalStatus == 2 || _documento.InternalStatus == 3;
+                _finalizado = _documento.InternalStatus == (int)DocumentoStatus.Finalizado || _documento.InternalStatus == (int)DocumentoStatus.Enviado;
                 _internacao = uow.InternacaoRepo.GetById(x => x.InternacaoId == _documento.InternacaoId);
             }
 
@@ -293,36 +294,36 @@ namespace JalleTro.Droid.Fragments
                     TextView txtTotalizerTitle = totalizerLayout.FindViewById<TextView>(Resource.Id.txt_grouper_title);
                     txtTotalizerTitle.Text = $"Totalizador {totalizer.Title}";
 
-                    var totalizadorLayout = totalizerLayout.FindViewById<LinearLayout>(Resource.Id.layout_grouper);
+                    var totalizerLayoutItens = totalizerLayout.FindViewById<LinearLayout>(Resource.Id.layout_grouper);
 
                     var elements = sequence.Elements.OrderBy(campo => campo.Position).AsEnumerable();
 
                     // criar o layout para o campo de totalizador
-                    var otherLayout = inflater.Inflate(Resource.Layout.generic_form_totalizer, container, false);
+                    var totalLayout = inflater.Inflate(Resource.Layout.generic_form_totalizer, container, false);
 
-                    var viewVariant = otherLayout.FindViewById<EditText>(Resource.Id.txt_total);
+                    var txtTotal = totalLayout.FindViewById<EditText>(Resource.Id.txt_total);
                     // The EditText Id is set to the totalizer id, because UpdateTotalizer finds
                     // this field again by Id. The Tag carries the same id for UpdateTotalizers.
-                    viewVariant.Id = sequence.TotalizerId;
-                    viewVariant.Tag = (Java.Lang.Object)sequence.TotalizerId;
+                    txtTotal.Id = sequence.TotalizerId;
+                    txtTotal.Tag = (Java.Lang.Object)sequence.TotalizerId;
                     // Shows the last saved total at once. UpdateTotalizers at the end of the build
                     // may then overwrite it.
                     var value = GetValue(totalizer.Tag);
                     if (!string.IsNullOrWhiteSpace(value))
                     {
-                        viewVariant.Text = value;
+                        txtTotal.Text = value;
                     }
 
-                    _totalizers.Add(viewVariant);
+                    _totalizers.Add(txtTotal);
 
-                    var updateBtn = otherLayout.FindViewById<Button>(Resource.Id.btn_update);
+                    var updateBtn = totalLayout.FindViewById<Button>(Resource.Id.btn_update);
                     updateBtn.Tag = (Java.Lang.Object)sequence.TotalizerId;
                     updateBtn.Click += (sender, e) => {
                         Button btn = (Button)sender;
                         UpdateTotalizer((int)btn.Tag);
                     };
 
-                    totalizadorLayout.AddView(otherLayout);
+                    totalizerLayoutItens.AddView(totalLayout);
 
                     groupersLayout.AddView(totalizerLayout);
                 }
@@ -365,8 +366,8 @@ namespace JalleTro.Droid.Fragments
         /// </summary>
         private void UpdateTotalizer(int totalizerId)
         {
-            var currentTotalizer = _section.Totalizers.FirstOrDefault(x => x.Id == totalizerId)?.Tag ?? "";
-            if (string.IsNullOrWhiteSpace(currentTotalizer))
+            var totalizerTag = _section.Totalizers.FirstOrDefault(x => x.Id == totalizerId)?.Tag ?? "";
+            if (string.IsNullOrWhiteSpace(totalizerTag))
             {
                 return;
             }
@@ -389,25 +390,25 @@ namespace JalleTro.Droid.Fragments
                     }
                     else
                     {
-                        var campoId = allElements
+                        var campoTag = allElements
                             .FirstOrDefault(x => x.Id == element.FieldDoTotalizador)?.Tag ?? "";
 
-                        if (string.IsNullOrWhiteSpace(campoId))
+                        if (string.IsNullOrWhiteSpace(campoTag))
                         {
                             // An operand can also point to another totalizer. That totalizer's
                             // stored total is then used as the value.
-                            campoId = _sections.Where(x => x.Totalizers != null).SelectMany(x => x.Totalizers)
+                            campoTag = _sections.Where(x => x.Totalizers != null).SelectMany(x => x.Totalizers)
                                 .FirstOrDefault(x => x.Id == element.FieldDoTotalizador)?.Tag ?? "";
                         }
 
-                        if (string.IsNullOrWhiteSpace(campoId))
+                        if (string.IsNullOrWhiteSpace(campoTag))
                         {
                             // An operand that resolves to no tag is dropped, and the operators
                             // around it stay in the expression.
                             continue;
                         }
 
-                        var value = GetValueTotalizer(campoId);
+                        var value = GetValueTotalizer(campoTag);
                         if (string.IsNullOrWhiteSpace(value))
                         {
                             // When any operand is empty, the whole update is abandoned and the
@@ -439,7 +440,7 @@ namespace JalleTro.Droid.Fragments
                     }
 
                     var result = Convert.ToDecimal(actualValue).ToString("F2");
-                    SaveValue(currentTotalizer, result);
+                    SaveValue(totalizerTag, result);
 
                     var txtTotalizer = _totalizers.FirstOrDefault(x => x.Id == totalizerId);
                     // The text is written only when it differs, to avoid pointless view updates.
@@ -645,7 +646,7 @@ namespace JalleTro.Droid.Fragments
 
                 if(split.Length > 0 && "Internacao".ToLower() == split[0] && split.Length > 1)
                 {
-                    var obj = _internacao as object;
+                    object obj = _internacao;
                     for(int i = 1, n = split.Length; i < n; i++)
                     {
                         var property = obj?.GetType().GetPropertyIgnoreCase(split[i]);
@@ -668,7 +669,7 @@ namespace JalleTro.Droid.Fragments
             }
             else if(value.GetType() == typeof(DateTime))
             {
-                return (DateTime)value;
+                return value;
             }
 
             return value;

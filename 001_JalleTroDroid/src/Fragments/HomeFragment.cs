@@ -73,8 +73,8 @@ namespace JalleTro.Droid.Fragments
             var send = (Android.Support.V7.Widget.CardView)view.FindViewById(Resource.Id.card_send);
             send.Click += OnSendClick;
 
-            var icon = (Android.Support.V7.Widget.CardView)view.FindViewById(Resource.Id.card_audit);
-            icon.Click += OnAuditClick;
+            var audit = (Android.Support.V7.Widget.CardView)view.FindViewById(Resource.Id.card_audit);
+            audit.Click += OnAuditClick;
 
             return view;
         }

@@ -40,7 +40,7 @@ namespace JalleTro.Droid.Fragments
         private Button _btnSync;
         private RecyclerAdapter<LogResult, LogResultViewHolder> _adapter;
         /// <summary>
-        /// This stays null unless the hosting context implements OnSyncCompleted, in which case no
+        /// This stays null when the hosting context doesn't implement OnSyncCompleted, and then no
         /// completion callback is made.
         /// </summary>
         private OnSyncCompleted _syncCompleted;
@@ -53,17 +53,17 @@ namespace JalleTro.Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var sync = inflater.Inflate(Resource.Layout.SyncFragment, container, false);
+            var view = inflater.Inflate(Resource.Layout.SyncFragment, container, false);
 
-            _contentLayout = sync.FindViewById<RelativeLayout>(Resource.Id.contentLayout);
-            _progress = sync.FindViewById<ProgressBar>(Resource.Id.progressBar);
+            _contentLayout = view.FindViewById<RelativeLayout>(Resource.Id.contentLayout);
+            _progress = view.FindViewById<ProgressBar>(Resource.Id.progressBar);
             _progress.Progress = 0;
 
             _adapter = new RecyclerAdapter<LogResult, LogResultViewHolder>(Resource.Layout.LogResultRow);
             // The log starts empty for each new view.
             _adapter.LoadList(new System.Collections.Generic.List<LogResult>());
 
-            var recyclerView = sync.FindViewById<RecyclerView>(Resource.Id.recyclerView);
+            var recyclerView = view.FindViewById<RecyclerView>(Resource.Id.recyclerView);
             recyclerView.OverScrollMode = OverScrollMode.Never;
             recyclerView.SetLayoutManager(new LinearLayoutManager(Activity, LinearLayoutManager.Vertical, false));
             recyclerView.SetAdapter(_adapter);
@@ -98,7 +98,7 @@ namespace JalleTro.Droid.Fragments
                 });
             };
 
-            _textLastSync = sync.FindViewById<TextView>(Resource.Id.textLastSync);
+            _textLastSync = view.FindViewById<TextView>(Resource.Id.textLastSync);
             using (UnitOfWork unitOfWork = new UnitOfWork())
             {
                 // DATA ULTIMA SINCRONIZAÇÃO
@@ -116,7 +116,7 @@ namespace JalleTro.Droid.Fragments
                 _tokenInvalido = _dataValidadeToken.Date.CompareTo(DateTime.Now.Date) <= 0;
             }
 
-            _btnSync = sync.FindViewById<Button>(Resource.Id.btnSync);
+            _btnSync = view.FindViewById<Button>(Resource.Id.btnSync);
             _btnSync.Click += SyncClick;
 
             // On a logout request, the repository is flagged and a sync starts at once, while the
@@ -127,7 +127,7 @@ namespace JalleTro.Droid.Fragments
                 _btnSync.CallOnClick();
             }
 
-            return sync;
+            return view;
         }
 
         public override void OnAttach(Context context)

@@ -120,7 +120,7 @@ namespace JalleTro.Droid.Widget
 
                 // Results are ordered by description, then code, with the code going into ValueId
                 // and the description into Value.
-                var val = unitOfWork.TabelaValorRepo
+                var itens = unitOfWork.TabelaValorRepo
                     .Get(predicate, q => q.OrderBy(x => x.Descricao).ThenBy(x => x.Valor))
                     .Select(x => new SelectViewModel()
                     {
@@ -129,7 +129,7 @@ namespace JalleTro.Droid.Widget
                     })
                     .ToArray();
 
-                return val;
+                return itens;
             };
         }
     }

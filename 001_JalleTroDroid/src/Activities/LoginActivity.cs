@@ -55,8 +55,8 @@ namespace JalleTro.Droid.Activities
             var adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, ServidorURL.ProdOperadorasLabel);
             adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
             _spinnerOperadora.Adapter = adapter;
-            var servidor = ServidorURL.ProdOperadoras.FindIndex(x => x.Value == App.Instance.ServidorURL);
-            _spinnerOperadora.SetSelection(servidor < 0 ? 0 : servidor);
+            var servidorIndex = ServidorURL.ProdOperadoras.FindIndex(x => x.Value == App.Instance.ServidorURL);
+            _spinnerOperadora.SetSelection(servidorIndex < 0 ? 0 : servidorIndex);
 
             _btnEntrar = FindViewById<Button>(Resource.Id.btn_entrar);
             _btnEntrar.Click += (sender, e) => Entrar();
